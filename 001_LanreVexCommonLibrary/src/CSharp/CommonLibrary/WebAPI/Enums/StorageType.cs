@@ -1,0 +1,10 @@
+namespace LanreVex.CommonLibrary.WebAPI.Enums
+{
+    public enum StorageType
+    {
+        Private,
+        Public,
+        Forge,
+        GoogleDrive
+    }
+}
