@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using GLTFEngine.Converters;
 using GLTFEngine.Enums;
 using Math = System.Math;
 

@@ -1,6 +1,5 @@
 using Math = System.Math;
 using Newtonsoft.Json;
-using GLTFEngine.Converters;
 using GLTFEngine.Enums;
 
 namespace GLTFEngine.Primitives.MaterialPrimitives

@@ -119,7 +119,8 @@ namespace GLTFEngine
         {
             foreach (var skin in _copyOfSecondDoc.Skins)
             {
-                skin.Skeleton += _finalDocument.Nodes.Count;
+                if (skin.Skeleton > -1)
+                    skin.Skeleton += _finalDocument.Nodes.Count;
                 for (var index = 0; index < skin.Joints.Length; index++)
                     skin.Joints[index] += _finalDocument.Nodes.Count;
             }

@@ -802,7 +802,7 @@ namespace GLTFEngine
             {
                 BufferView jointBufferView = new BufferView(bufferSizeBefore,
                                                                 memoryStream.Length - bufferSizeBefore,
-                                                                BufferViewTargets.None,
+                                                                BufferViewTargets.NONE,
                                                                 8);
                 BufferViews.Add(jointBufferView);
             }
@@ -1028,7 +1028,7 @@ namespace GLTFEngine
                 {
                     BufferView skinBufferView = new BufferView(bufferSizeBefore,
                                                                         memoryStream.Length - bufferSizeBefore,
-                                                                        BufferViewTargets.None);
+                                                                        BufferViewTargets.NONE);
                     BufferViews.Add(skinBufferView);
                 }
             }
@@ -1049,7 +1049,7 @@ namespace GLTFEngine
                 {
                     BufferView animationBufferView = new BufferView(bufferSizeBefore,
                                                                         memoryStream.Length - bufferSizeBefore,
-                                                                        BufferViewTargets.None);
+                                                                        BufferViewTargets.NONE);
                     BufferViews.Add(animationBufferView);
                 }
             }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GLTFEngine.Serialization;
 using Newtonsoft.Json;
 
 namespace GLTFEngine.Primitives

@@ -1,4 +1,3 @@
-using GLTFEngine.Serialization;
 using Newtonsoft.Json;
 
 namespace GLTFEngine.Primitives

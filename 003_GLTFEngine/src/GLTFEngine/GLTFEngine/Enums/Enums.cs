@@ -101,6 +101,7 @@ namespace GLTFEngine.Enums
 
     public enum BufferViewTargets
     {
+        NONE = 0,
         ARRAY_BUFFER = 34962,
         ELEMENT_ARRAY_BUFFER = 34963
     }

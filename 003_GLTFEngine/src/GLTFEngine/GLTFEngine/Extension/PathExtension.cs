@@ -8,6 +8,12 @@ namespace GLTFEngine.Extension
         public static bool TryGetFullPath(string path, out string result)
         {
             result = string.Empty;
+
+            // As on Windows, a colon is valid only after a drive letter, so a data URI is never taken for a path.
+            if (path == null || path.IndexOf(':', Math.Min(2, path.Length)) > -1)
+            {
+                return false;
+            }
             
             try
             {
@@ -41,7 +47,7 @@ namespace GLTFEngine.Extension
             return Path.Combine(newDir.ToString(), Path.GetFileName(saveFilePath));
         }
 
-        public static string GetDirectoryName(string pathToFile)
+        public static string GetDirectoryName(this string pathToFile)
         {
             if (TryGetFullPath(pathToFile, out var fullPath))
             {

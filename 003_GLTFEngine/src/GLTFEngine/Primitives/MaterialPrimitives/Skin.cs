@@ -19,7 +19,10 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         }
 
         public Skin()
-        {}
+        {
+            Skeleton = -1;
+            InverseBindMatrices = -1;
+        }
 
         /// <summary>
         /// Identifier of Accessor with inverseBindMatrices.
