@@ -402,22 +402,22 @@ namespace LanreVex.CommonLibrary.WebAPI.Surface
             else if (IsIntersect(box[0], box[1], lastPoint, endPoint) && nextOrientation != Orientations.Right)
             {
                 point = PointOfIntersection(box[0], box[1], lastPoint, endPoint);
-                nextOrientation = Orientations.Top;
+                nextOrientation = Orientations.Left;
             }
             else if (IsIntersect(box[1], box[2], lastPoint, endPoint) && nextOrientation != Orientations.Bottom)
             {
                 point = PointOfIntersection(box[1], box[2], lastPoint, endPoint);
-                nextOrientation = Orientations.Right;
+                nextOrientation = Orientations.Top;
             }
             else if (IsIntersect(box[2], box[3], lastPoint, endPoint) && nextOrientation != Orientations.Left)
             {
                 point = PointOfIntersection(box[2], box[3], lastPoint, endPoint);
-                nextOrientation = Orientations.Bottom;
+                nextOrientation = Orientations.Right;
             }
             else if (IsIntersect(box[3], box[0], lastPoint, endPoint) && nextOrientation != Orientations.Top)
             {
                 point = PointOfIntersection(box[0], box[3], lastPoint, endPoint);
-                nextOrientation = Orientations.Left;
+                nextOrientation = Orientations.Bottom;
             }
 
             return point;
