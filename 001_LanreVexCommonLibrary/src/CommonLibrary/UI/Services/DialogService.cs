@@ -2,7 +2,6 @@ using LanreVex.CommonLibrary.UI.ViewModels;
 using LanreVex.CommonLibrary.UI.ViewModels.Base;
 using LanreVex.CommonLibrary.UI.Views;
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
@@ -14,16 +13,6 @@ namespace LanreVex.CommonLibrary.UI.Services
     /// </summary>
     public class DialogService : IDialogService
     {
-        private static readonly Dictionary<Type, Type> _views = new Dictionary<Type, Type>
-        {
-            { typeof(MainPanelViewModel), typeof(MainPanelView) },
-            { typeof(LoginViewModel), typeof(LoginView) },
-            { typeof(ExportViewModel), typeof(ExportView) },
-            { typeof(AboutViewModel), typeof(AboutView) },
-            { typeof(ProgressBarViewModel), typeof(ProgressBarView) },
-            { typeof(ViewModels.MessageBox), typeof(MessageBoxView) }
-        };
-
         public void Show(BaseViewModel viewModel)
         {
             CreateView(viewModel, false).Show();
@@ -48,9 +37,30 @@ namespace LanreVex.CommonLibrary.UI.Services
             thread.Start();
         }
 
+        private static IDialog CreateView(BaseViewModel viewModel)
+        {
+            switch (viewModel)
+            {
+                case MainPanelViewModel _:
+                    return new MainPanelView();
+                case LoginViewModel _:
+                    return new LoginView();
+                case ExportViewModel _:
+                    return new ExportView();
+                case AboutViewModel _:
+                    return new AboutView();
+                case ProgressBarViewModel _:
+                    return new ProgressBarView();
+                case ViewModels.MessageBox _:
+                    return new MessageBoxView();
+                default:
+                    throw new ArgumentException("No view shows " + viewModel.GetType().Name, nameof(viewModel));
+            }
+        }
+
         private static IDialog CreateView(BaseViewModel viewModel, bool isModal)
         {
-            var view = (IDialog)Activator.CreateInstance(_views[viewModel.GetType()]);
+            IDialog view = CreateView(viewModel);
             view.DataContext = viewModel;
 
             EventHandler<DialogEventArgs> close = (sender, e) => view.Dispatcher.BeginInvoke(new Action(() =>

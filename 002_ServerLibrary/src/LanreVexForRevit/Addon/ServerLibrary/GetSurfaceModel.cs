@@ -138,7 +138,10 @@ namespace LanreVex.Revit.App
 
                     for (int i = 0; i < xyzPolylineArray.Length - 1; i++)
                     {
-                        Line line = Line.CreateBound(xyzPolylineArray[i], xyzPolylineArray[i + 1]);
+                        // A normalized polyline repeats the points where it meets the mesh's edges: Revit refuses lines that short.
+                        Line line = xyzPolylineArray[i].DistanceTo(xyzPolylineArray[i + 1]) > Revit.Application.Application.ShortCurveTolerance
+                            ? Line.CreateBound(xyzPolylineArray[i], xyzPolylineArray[i + 1])
+                            : null;
 
                         if (line != null)
                         {
