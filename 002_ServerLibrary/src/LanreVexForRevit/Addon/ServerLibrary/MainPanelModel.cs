@@ -23,6 +23,7 @@ namespace LanreVex.Revit.App
         {
             _revit = revit;
             _getSurfaceModel = new GetSurfaceModel(revit, null, false, _progressBar);
+            ExportModelBase = new ExportModel(revit, new ProgressBarModelBase());
         }
 
         public override AboutModelBase AboutModel { get; } = new AboutModel();
@@ -31,7 +32,7 @@ namespace LanreVex.Revit.App
 
         public override GetSurfaceModelBase GetSurfaceModelBase => _getSurfaceModel;
 
-        public override ExportModelBase ExportModelBase => null;
+        public override ExportModelBase ExportModelBase { get; }
 
         /// <summary>
         /// Brings the user's selected surface into the document, in place of the previous one; on a failure the
