@@ -184,11 +184,11 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        internal (Dictionary<int, Element> elements, Units units) Snapshot() => (new Dictionary<int, Element>(_elements), _units);
+        internal (Dictionary<int, Element> elements, Units units, View activeView) Snapshot() => (new Dictionary<int, Element>(_elements), _units, ActiveView);
 
-        internal void Restore((Dictionary<int, Element> elements, Units units) snapshot)
+        internal void Restore((Dictionary<int, Element> elements, Units units, View activeView) snapshot)
         {
-            (_elements, _units) = snapshot;
+            (_elements, _units, ActiveView) = snapshot;
         }
 
         private void DeleteWithDependents(ElementId elementId, List<ElementId> deleted)
@@ -249,13 +249,13 @@ namespace Autodesk.Revit.DB
 
     /// <summary>
     /// Groups the changes of a document; the changes of a transaction that is not committed are rolled back.
-    /// The roll back restores the elements and units of the document, not the values changed on kept elements.
+    /// The roll back restores the elements, units and active view of the document, not the values changed on kept elements.
     /// </summary>
     public class Transaction : IDisposable
     {
         private readonly Document _document;
         private FailureHandlingOptions _failureHandlingOptions = new FailureHandlingOptions();
-        private (Dictionary<int, Element>, Units) _snapshot;
+        private (Dictionary<int, Element>, Units, View) _snapshot;
 
         public Transaction(Document document, string name)
         {
@@ -332,12 +332,12 @@ namespace Autodesk.Revit.DB
 
     /// <summary>
     /// Groups transactions: rolling the group back undoes the transactions committed in it (their elements
-    /// and units, as <see cref="Transaction"/> does).
+    /// units and active view, as <see cref="Transaction"/> does).
     /// </summary>
     public class TransactionGroup : IDisposable
     {
         private readonly Document _document;
-        private (Dictionary<int, Element>, Units) _snapshot;
+        private (Dictionary<int, Element>, Units, View) _snapshot;
 
         public TransactionGroup(Document document, string name)
         {

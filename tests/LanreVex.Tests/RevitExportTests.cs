@@ -18,6 +18,7 @@ namespace LanreVex.Tests
     public class RevitExportTests
     {
         private readonly ApiServer _server;
+        private readonly RecordingDialogService _dialogs = new RecordingDialogService();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "export-tests-" + Guid.NewGuid());
 
         public RevitExportTests(ApiServer server)
@@ -25,7 +26,6 @@ namespace LanreVex.Tests
             _server = server;
             _server.UseServer();
             ClientApi.Authorization.LoginAsync("ada@example.com", "lovelace", false).Wait();
-            new RecordingDialogService();
             Directory.CreateDirectory(_folder);
         }
 
@@ -35,6 +35,7 @@ namespace LanreVex.Tests
             var project = new RevitProject();
             var mainPanel = new MainPanelModel(project.CommandData);
             mainPanel.GetSurface();
+            Assert.Empty(_dialogs.Messages);
             ExportModelBase export = mainPanel.ExportModelBase;
             var exportDialog = new CommonLibrary.UI.ViewModels.ExportViewModel(export);
 

@@ -9,12 +9,17 @@ using Autodesk.Revit.UI;
 namespace LanreVex.Tests
 {
     /// <summary>
-    /// A project open in the Revit stand-in, holding the user's model: a 10 x 10 x 3 m block, a generic model.
+    /// A project open in a new session of the Revit stand-in, holding the user's model: a 10 x 10 x 3 m block,
+    /// a generic model.
     /// </summary>
     internal class RevitProject
     {
         public RevitProject()
         {
+            // A new Revit session loads the add-in afresh: no elements are left from an earlier session.
+            ((System.Collections.Generic.List<ElementId>)typeof(LanreVex.Revit.App.GetSurfaceModel)
+                .GetProperty("OutdatedElements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .GetValue(null)).Clear();
             var application = new Application();
             Document = application.NewProjectDocument(UnitSystem.Metric);
             CommandData = new ExternalCommandData(new UIApplication(application));
