@@ -28,7 +28,6 @@ namespace Autodesk.Revit.Creation
             return _document.AddElement(new ModelCurve
             {
                 GeometryCurve = geometryCurve,
-                SketchPlane = sketchPlane,
                 Category = _document.Settings.Categories.Get(BuiltInCategory.OST_Lines)
             });
         }

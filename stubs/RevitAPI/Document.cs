@@ -260,12 +260,9 @@ namespace Autodesk.Revit.DB
         public Transaction(Document document, string name)
         {
             _document = document;
-            Name = name;
         }
 
-        public string Name { get; }
-
-        public TransactionStatus Status { get; private set; }
+        private TransactionStatus Status { get; set; }
 
         public TransactionStatus Start()
         {
@@ -342,12 +339,9 @@ namespace Autodesk.Revit.DB
         public TransactionGroup(Document document, string name)
         {
             _document = document;
-            Name = name;
         }
 
-        public string Name { get; }
-
-        public TransactionStatus Status { get; private set; }
+        private TransactionStatus Status { get; set; }
 
         public TransactionStatus Start()
         {

@@ -124,7 +124,6 @@ namespace Autodesk.Revit.DB
 
     public enum CategoryType
     {
-        Invalid,
         Model,
         Annotation,
         Internal
@@ -262,14 +261,11 @@ namespace Autodesk.Revit.DB
 
     public enum ViewFamily
     {
-        ThreeDimensional,
-        FloorPlan
+        ThreeDimensional
     }
 
     public enum DisplayStyle
     {
-        Wireframe,
-        HLR,
         Shading,
         Realistic
     }
@@ -347,8 +343,6 @@ namespace Autodesk.Revit.DB
     public abstract class CurveElement : Element
     {
         public Curve GeometryCurve { get; internal set; }
-
-        public SketchPlane SketchPlane { get; internal set; }
     }
 
     public class ModelCurve : CurveElement
@@ -514,8 +508,6 @@ namespace Autodesk.Revit.DB.Structure
 {
     public enum StructuralType
     {
-        NonStructural,
-        Beam,
-        Column
+        NonStructural
     }
 }

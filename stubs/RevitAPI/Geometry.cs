@@ -41,8 +41,6 @@ namespace Autodesk.Revit.DB
         public double DistanceTo(XYZ source) => (this - source).GetLength();
 
         public XYZ Normalize() => this * (1 / GetLength());
-
-        public override string ToString() => $"({X}, {Y}, {Z})";
     }
 
     public class Plane
@@ -138,7 +136,6 @@ namespace Autodesk.Revit.DB
 
     public class Options
     {
-        public View View { get; set; }
     }
 
     public abstract class GeometryObject
@@ -172,9 +169,7 @@ namespace Autodesk.Revit.DB
             Transform = transform;
         }
 
-        public Transform Transform { get; }
-
-        public GeometryElement GetSymbolGeometry() => new GeometryElement(_symbolSolids);
+        internal Transform Transform { get; }
 
         public GeometryElement GetInstanceGeometry() => new GeometryElement(_symbolSolids.Select(solid => solid.Transformed(Transform)));
     }
@@ -185,8 +180,6 @@ namespace Autodesk.Revit.DB
         {
             Origin = origin;
         }
-
-        public static Transform Identity { get; } = new Transform(XYZ.Zero);
 
         public XYZ Origin { get; }
 
@@ -199,18 +192,14 @@ namespace Autodesk.Revit.DB
 
     public class MeshTriangle
     {
-        private readonly Mesh _mesh;
         private readonly uint[] _indices;
 
-        internal MeshTriangle(Mesh mesh, uint[] indices)
+        internal MeshTriangle(uint[] indices)
         {
-            _mesh = mesh;
             _indices = indices;
         }
 
         public uint get_Index(int index) => _indices[index];
-
-        public XYZ get_Vertex(int index) => _mesh.Vertices[(int)_indices[index]];
     }
 
     /// <summary>
@@ -233,7 +222,7 @@ namespace Autodesk.Revit.DB
 
         public ElementId MaterialElementId { get; }
 
-        public MeshTriangle get_Triangle(int index) => new MeshTriangle(this, _triangles[index]);
+        public MeshTriangle get_Triangle(int index) => new MeshTriangle(_triangles[index]);
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using LanreVex.CommonLibrary.Properties;
 using LanreVex.CommonLibrary.UI.Models;
 using LanreVex.CommonLibrary.UI.ViewModels;
@@ -24,9 +25,9 @@ namespace LanreVex.Tests
         }
 
         [Fact]
-        public void MainPanelOpensItsDialogsAndLogsOut()
+        public async Task MainPanelOpensItsDialogsAndLogsOut()
         {
-            ClientApi.Authorization.LoginAsync("ada@example.com", "lovelace", false).Wait();
+            await ClientApi.Authorization.LoginAsync("ada@example.com", "lovelace", false);
             var model = new TestMainPanelModel();
             var mainPanel = new MainPanelViewModel(model);
             var changed = new List<string>();
