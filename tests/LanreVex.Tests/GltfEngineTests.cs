@@ -37,13 +37,18 @@ namespace LanreVex.Tests
         [InlineData("full.glb", GltfTypes.Glb)]
         public void SavedDocumentLoadsBackEqual(string fileName, GltfTypes type)
         {
-            WriteResult result = Save(BuildDocument(), fileName, type);
+            GltfDocument document = BuildDocument();
+            document.ShiftGeometry(new Vector3(0, 0, 1));
+            document.Build();
+            WriteResult result = Save(document, fileName, type);
 
             GltfDocument loaded = Load(result.PathToDocument);
+            GltfDocument expected = BuildDocument();
+            expected.ShiftGeometry(new Vector3(0, 0, 1));
 
             Assert.Equal(Path.Combine(_folder, fileName), result.PathToDocument);
             Assert.Equal(type == GltfTypes.Gltf, File.Exists(Path.Combine(_folder, "full.bin")));
-            Assert.True(loaded.Equals(BuildDocument()));
+            Assert.True(loaded.Equals(expected));
             Primitive primitive = loaded.Meshes[0].Primitives[0];
             Assert.Equal(new Triangle(0, 2, 3), primitive.Triangles[1]);
             Assert.Equal(new Vector4(1, 0, 0, 0), primitive.MeshAttributes.Joints_0[0]);
@@ -96,15 +101,17 @@ namespace LanreVex.Tests
 
             document.ShiftModel(new Vector3(1, 2, 3));
             document.ScaleModel(new Vector3(2, 2, 2));
+            document.ScaleModel(new Vector3(3, 3, 3));
             document.RotateModel(new Vector4(0, 0, 1, 1));
+            document.RotateModel(new Vector4(1, 0, 0, 1));
             document.ShiftGeometry(new Vector3(1, 0, 0));
             document.ScaleGeometry(new Vector3(2, 1, 1));
             document.RotateGeometry(Math.PI / 2, AxisTypes.Z);
 
             Node root = document.Nodes[0];
             Assert.Equal(new double[] { 1, 2, 3 }, root.Translation);
-            Assert.Equal(new double[] { 2, 2, 2 }, root.Scale);
-            Assert.Equal(Math.Sqrt(0.5), root.Rotation[2], 6);
+            Assert.Equal(new double[] { 6, 6, 6 }, root.Scale);
+            Assert.All(root.Rotation, component => Assert.Equal(0.5, component, 6));
             Assert.Null(document.Nodes[1].Translation);
             Assert.Equal(new Vector3(0, 4, 0), document.Meshes[0].Primitives[0].MeshAttributes.Positions[1]);
         }
@@ -113,7 +120,7 @@ namespace LanreVex.Tests
         public void MatrixNodesAreTransformedThroughTheirMatrix()
         {
             GltfDocument document = BuildDocument();
-            document.Nodes[0].Matrix = new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+            document.Nodes[0].Matrix = new double[] { 2, 0, 0, 0, 0, 2, 0, 0, 0, 0, 2, 0, 0, 0, 0, 1 };
 
             document.ShiftModel(new Vector3(5, 6, 7));
 
@@ -136,6 +143,7 @@ namespace LanreVex.Tests
             Assert.Equal(1, merged.Materials[2].BaseTexture.Index);
             Assert.Single(merged.Images);
             Assert.Equal(0, merged.Textures[1].ImageIndex);
+            Assert.Equal(1, merged.Textures[1].SamplerIndex);
             Assert.Equal(-1, merged.Skins[1].Skeleton);
             Assert.Equal(new[] { 0, first.Nodes.Count }, merged.Scenes[0].Nodes);
             Node secondRoot = merged.Nodes[first.Nodes.Count];

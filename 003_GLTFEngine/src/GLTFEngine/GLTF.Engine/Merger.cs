@@ -141,6 +141,8 @@ namespace GLTFEngine
             {
                 if (options.ContainsKey(texture.ImageIndex))
                     texture.ImageIndex = options[texture.ImageIndex];
+                if (texture.SamplerIndex > -1)
+                    texture.SamplerIndex += _finalDocument.Samplers.Count;
             }
         }
 

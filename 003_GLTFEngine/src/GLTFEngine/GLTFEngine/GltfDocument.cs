@@ -362,8 +362,8 @@ namespace GLTFEngine
                 {
                     if (Nodes[i].Matrix != null && Nodes[i].Matrix.Length > 0)
                     {
-                        Nodes[i].Matrix = Nodes[i].Matrix.MultiplyMatrices(shiftVector
-                           .CreateTranslationMatrix()).ChangeMatrixOrder();
+                        Nodes[i].Matrix = shiftVector.CreateTranslationMatrix()
+                           .MultiplyMatrices(Nodes[i].Matrix).ChangeMatrixOrder();
                     }
                     else if (Nodes[i].Translation != null && Nodes[i].Translation.Length > 0)
                     {
@@ -395,9 +395,9 @@ namespace GLTFEngine
                     }
                     else if (Nodes[i].Scale != null && Nodes[i].Scale.Length > 0)
                     {
-                        Nodes[i].Scale[0] += scaleVector.X;
-                        Nodes[i].Scale[1] += scaleVector.Y;
-                        Nodes[i].Scale[2] += scaleVector.Z;
+                        Nodes[i].Scale[0] *= scaleVector.X;
+                        Nodes[i].Scale[1] *= scaleVector.Y;
+                        Nodes[i].Scale[2] *= scaleVector.Z;
                     }
                     else
                     {
@@ -430,10 +430,14 @@ namespace GLTFEngine
                     }
                     else if (Nodes[i].Rotation != null && Nodes[i].Rotation.Length > 0)
                     {
-                        Nodes[i].Rotation[0] += rotateVector.X;
-                        Nodes[i].Rotation[1] += rotateVector.Y;
-                        Nodes[i].Rotation[2] += rotateVector.Z;
-                        Nodes[i].Rotation[3] += rotateVector.W;
+                        double[] q = Nodes[i].Rotation;
+                        Nodes[i].Rotation = new double[]
+                        {
+                            q[3] * rotateVector.X + q[0] * rotateVector.W + q[1] * rotateVector.Z - q[2] * rotateVector.Y,
+                            q[3] * rotateVector.Y - q[0] * rotateVector.Z + q[1] * rotateVector.W + q[2] * rotateVector.X,
+                            q[3] * rotateVector.Z + q[0] * rotateVector.Y - q[1] * rotateVector.X + q[2] * rotateVector.W,
+                            q[3] * rotateVector.W - q[0] * rotateVector.X - q[1] * rotateVector.Y - q[2] * rotateVector.Z
+                        };
                         Nodes[i].Rotation = Nodes[i].Rotation.Vector4Normalize();
                     }
                     else
@@ -457,6 +461,10 @@ namespace GLTFEngine
 
                 BuildNodes();
             }
+
+            Buffers.Clear();
+            BufferViews.Clear();
+            Accessors.Clear();
 
             using MemoryStream memoryStream = new MemoryStream();
             using BinaryWriter binaryWriter = new BinaryWriter(memoryStream);
