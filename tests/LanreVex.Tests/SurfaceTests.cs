@@ -34,7 +34,11 @@ namespace LanreVex.Tests
         public void PolylinesAndBuildingsAreDrapedOverTheTerrain()
         {
             Surface surface = PlaneSurface();
-            surface.Polylines = new[] { new[] { new SurfacePoint(5, 5, 0), new SurfacePoint(25, 15, 0) } };
+            surface.Polylines = new[]
+            {
+                new[] { new SurfacePoint(5, 5, 0), new SurfacePoint(25, 15, 0) },
+                new[] { new SurfacePoint(5, 5, 0), new SurfacePoint(35, 35, 0) }
+            };
             surface.Buildings = new[]
             {
                 new Building { Vertices = new[] { new SurfacePoint(12, 22, 0), new SurfacePoint(18, 22, 0), new SurfacePoint(12, 22, 0) } },
@@ -48,6 +52,9 @@ namespace LanreVex.Tests
             Assert.All(polyline, point => Assert.Equal(Height(point.X, point.Y), point.Z, 6));
             Assert.Contains(polyline, point => Math.Abs(point.X - 20) < 1e-9 && Math.Abs(point.Y - 12.5) < 1e-9);
             Assert.Contains(polyline, point => Math.Abs(point.X - 15) < 1e-9 && Math.Abs(point.Y - 10) < 1e-9);
+            SurfacePoint[] throughVertices = normalized.Polylines[1];
+            Assert.All(throughVertices, point => Assert.Equal((point.X, Height(point.X, point.Y)), (point.Y, point.Z)));
+            Assert.Equal(new double[] { 5, 10, 15, 20, 25, 30, 35 }, throughVertices.Select(point => point.X).Distinct());
             Assert.All(normalized.Buildings[0].Vertices, point => Assert.Equal(Height(point.X, point.Y), point.Z, 6));
             Assert.All(normalized.Buildings[1].Vertices, point => Assert.Equal(Height(35, 35), point.Z, 6));
             Assert.All(normalized.Buildings[2].Vertices, point => Assert.Equal(100, point.Z));

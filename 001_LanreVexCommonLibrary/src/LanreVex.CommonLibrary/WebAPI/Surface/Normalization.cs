@@ -372,6 +372,15 @@ namespace LanreVex.CommonLibrary.WebAPI.Surface
             Orientations? currentOrientation = null;
             while (true)
             {
+                if (nearestMeshes.Any(corner => IsSamePoint(corner, lineTopPoints.Last())))
+                {
+                    // From a corner, go on in the cell that the rest of the line lies in.
+                    var lastPoint = lineTopPoints.Last();
+                    nearestMeshIndexes = GetIndexesOfMeshesNearThePoint(new SurfacePoint(lastPoint.X + (endPoint.X - lastPoint.X) * 1e-6,
+                                                                                         lastPoint.Y + (endPoint.Y - lastPoint.Y) * 1e-6, 0));
+                    nearestMeshes = nearestMeshIndexes.Select(index => _surface.Meshes[index]).ToArray();
+                }
+
                 var pointOfIntersection = GetNextPointOfIntersection(lineTopPoints.Last(), endPoint, nearestMeshes, ref currentOrientation);
                 if (pointOfIntersection == null)
                     break;
@@ -393,34 +402,43 @@ namespace LanreVex.CommonLibrary.WebAPI.Surface
 
         private SurfacePoint? GetNextPointOfIntersection(SurfacePoint lastPoint, SurfacePoint endPoint, SurfacePoint[] box, ref Orientations? nextOrientation)
         {
+            // An edge that starts or ends at the last point is not crossed there again.
+            bool Crosses(SurfacePoint edgeStart, SurfacePoint edgeEnd) => IsIntersect(edgeStart, edgeEnd, lastPoint, endPoint) &&
+                                                                         !IsSamePoint(edgeStart, lastPoint) && !IsSamePoint(edgeEnd, lastPoint);
+
             SurfacePoint? point = null;
-            if (IsIntersect(box[0], box[2], lastPoint, endPoint) && nextOrientation != Orientations.Diagonal)
+            if (Crosses(box[0], box[2]) && nextOrientation != Orientations.Diagonal)
             {
                 point = PointOfIntersection(box[0], box[2], lastPoint, endPoint);
                 nextOrientation = Orientations.Diagonal;
             }
-            else if (IsIntersect(box[0], box[1], lastPoint, endPoint) && nextOrientation != Orientations.Right)
+            else if (Crosses(box[0], box[1]) && nextOrientation != Orientations.Right)
             {
                 point = PointOfIntersection(box[0], box[1], lastPoint, endPoint);
                 nextOrientation = Orientations.Left;
             }
-            else if (IsIntersect(box[1], box[2], lastPoint, endPoint) && nextOrientation != Orientations.Bottom)
+            else if (Crosses(box[1], box[2]) && nextOrientation != Orientations.Bottom)
             {
                 point = PointOfIntersection(box[1], box[2], lastPoint, endPoint);
                 nextOrientation = Orientations.Top;
             }
-            else if (IsIntersect(box[2], box[3], lastPoint, endPoint) && nextOrientation != Orientations.Left)
+            else if (Crosses(box[2], box[3]) && nextOrientation != Orientations.Left)
             {
                 point = PointOfIntersection(box[2], box[3], lastPoint, endPoint);
                 nextOrientation = Orientations.Right;
             }
-            else if (IsIntersect(box[3], box[0], lastPoint, endPoint) && nextOrientation != Orientations.Top)
+            else if (Crosses(box[3], box[0]) && nextOrientation != Orientations.Top)
             {
                 point = PointOfIntersection(box[0], box[3], lastPoint, endPoint);
                 nextOrientation = Orientations.Bottom;
             }
 
             return point;
+        }
+
+        private bool IsSamePoint(SurfacePoint first, SurfacePoint second)
+        {
+            return Math.Abs(first.X - second.X) < 1e-9 && Math.Abs(first.Y - second.Y) < 1e-9;
         }
 
         private void SetNextBoundingBoxIndexes(int[] box, Orientations? orientation)
