@@ -2,6 +2,7 @@ using LanreVex.CommonLibrary.UI.Services;
 using LanreVex.CommonLibrary.UI.ViewModels;
 using LanreVex.CommonLibrary.UI.ViewModels.Base;
 using LanreVex.CommonLibrary.UI.ViewModels.Enums;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -12,6 +13,8 @@ namespace LanreVex.Tests
     /// </summary>
     public class RecordingDialogService : IDialogService
     {
+        private readonly HashSet<BaseViewModel> _showing = new HashSet<BaseViewModel>();
+
         public RecordingDialogService()
         {
             BaseViewModel.DialogService = this;
@@ -40,9 +43,29 @@ namespace LanreVex.Tests
             return true;
         }
 
+        /// <summary>
+        /// The most views opened by <see cref="ShowInSeparateThread"/> that were showing at once.
+        /// </summary>
+        public int MostShowingAtOnce { get; private set; }
+
         public void ShowInSeparateThread(BaseViewModel viewModel)
         {
             Shown.Add(viewModel);
+
+            EventHandler show = (sender, e) =>
+            {
+                _showing.Add(viewModel);
+                MostShowingAtOnce = Math.Max(MostShowingAtOnce, _showing.Count);
+            };
+            EventHandler<DialogEventArgs> close = null;
+            close = (sender, e) =>
+            {
+                _showing.Remove(viewModel);
+                viewModel.OnShowRequest -= show;
+                viewModel.OnCloseRequest -= close;
+            };
+            viewModel.OnShowRequest += show;
+            viewModel.OnCloseRequest += close;
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using LanreVex.CommonLibrary.Properties;
 using LanreVex.CommonLibrary.UI.Models;
 using LanreVex.CommonLibrary.UI.ViewModels;
+using LanreVex.CommonLibrary.UI.ViewModels.Base;
 using LanreVex.CommonLibrary.UI.ViewModels.Enums;
 using LanreVex.CommonLibrary.WebAPI;
 using Xunit;
@@ -43,13 +44,30 @@ namespace LanreVex.Tests
             Assert.True(loggedIn);
             Assert.False(mainPanel.LoggedIn);
             Assert.Equal(1, model.GetSurfaceCalls);
-            Assert.Equal(new[] { typeof(ProgressBarViewModel), typeof(ProgressBarViewModel), typeof(ExportViewModel), typeof(AboutViewModel), typeof(LoginViewModel) },
+            Assert.Equal(new[] { typeof(ProgressBarViewModel), typeof(ExportViewModel), typeof(AboutViewModel), typeof(LoginViewModel) },
                          _dialogs.Shown.Select(viewModel => viewModel.GetType()));
-            var about = (AboutViewModel)_dialogs.Shown[3];
+            var about = (AboutViewModel)_dialogs.Shown[2];
             Assert.Equal("Test CAD", about.CadName);
             Assert.Contains(DateTime.Now.Year.ToString(), about.CopyrightLable);
-            Assert.Equal(SocialTypes.Google | SocialTypes.Facebook, ((LoginViewModel)_dialogs.Shown[4]).Socials);
+            Assert.Equal(SocialTypes.Google | SocialTypes.Facebook, ((LoginViewModel)_dialogs.Shown[3]).Socials);
             Assert.Contains(nameof(MainPanelViewModel.LogOutVisible), changed);
+        }
+
+        [Fact]
+        public async Task ExportDialogFromTheMainPanelShowsOneProgressViewAtATime()
+        {
+            await ClientApi.Authorization.LoginAsync("ada@example.com", "lovelace", false);
+            var model = new TestMainPanelModel();
+            new MainPanelViewModel(model).ExportModelCommand.Execute(null);
+
+            // What the dialog's OK does before it uploads (its save branch needs WPF, which Mono lacks).
+            for (int upload = 0; upload < 2; upload++)
+            {
+                BaseViewModel.DialogService.ShowInSeparateThread(new ProgressBarViewModel(model.ExportModelBase.ProgressBar, 360, 120));
+                await model.ExportModelBase.UploadToServerAsync("Town hall");
+            }
+
+            Assert.Equal(1, _dialogs.MostShowingAtOnce);
         }
 
         [Fact]

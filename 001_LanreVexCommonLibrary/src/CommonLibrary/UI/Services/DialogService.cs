@@ -25,16 +25,19 @@ namespace LanreVex.CommonLibrary.UI.Services
 
         public void ShowInSeparateThread(BaseViewModel viewModel)
         {
+            var viewIsListening = new ManualResetEventSlim();
             var thread = new Thread(() =>
             {
                 IDialog view = CreateView(viewModel, false);
                 ((Window)view).Closed += (sender, e) => view.Dispatcher.BeginInvokeShutdown(DispatcherPriority.Background);
+                viewIsListening.Set();
                 Dispatcher.Run();
             });
 
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
             thread.Start();
+            viewIsListening.Wait();
         }
 
         private static IDialog CreateView(BaseViewModel viewModel)

@@ -169,7 +169,10 @@ namespace LanreVex.CommonLibrary.UI.ViewModels
                     };
 
                     if (dialog.ShowDialog() != true)
+                    {
+                        _exportModel.ProgressBar?.Close();
                         return;
+                    }
 
                     await _exportModel.SaveToFileAsync(dialog.FileName);
                 }

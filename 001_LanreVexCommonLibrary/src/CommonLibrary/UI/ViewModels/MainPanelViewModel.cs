@@ -117,9 +117,7 @@ namespace LanreVex.CommonLibrary.UI.ViewModels
 
         private void ExportModel()
         {
-            var progressBar = new ProgressBarViewModel(_mainPanelModel.ExportModelBase.ProgressBar, 360, 120);
             var export = new ExportViewModel(_mainPanelModel.ExportModelBase);
-            DialogService.ShowInSeparateThread(progressBar);
             DialogService.ShowDialog(export);
         }
 
