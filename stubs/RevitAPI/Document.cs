@@ -184,11 +184,17 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        internal (Dictionary<int, Element> elements, Units units, View activeView) Snapshot() => (new Dictionary<int, Element>(_elements), _units, ActiveView);
+        internal (Dictionary<int, Element> elements, Units units, View activeView, Action[] restoreParameterValues) Snapshot() =>
+            (new Dictionary<int, Element>(_elements), _units, ActiveView, Elements.SelectMany(element => element.Parameters).Select(parameter => parameter.Snapshot()).ToArray());
 
-        internal void Restore((Dictionary<int, Element> elements, Units units, View activeView) snapshot)
+        internal void Restore((Dictionary<int, Element> elements, Units units, View activeView, Action[] restoreParameterValues) snapshot)
         {
-            (_elements, _units, ActiveView) = snapshot;
+            (_elements, _units, ActiveView, _) = snapshot;
+
+            foreach (Action restoreParameterValue in snapshot.restoreParameterValues)
+            {
+                restoreParameterValue();
+            }
         }
 
         private void DeleteWithDependents(ElementId elementId, List<ElementId> deleted)
@@ -249,13 +255,13 @@ namespace Autodesk.Revit.DB
 
     /// <summary>
     /// Groups the changes of a document; the changes of a transaction that is not committed are rolled back.
-    /// The roll back restores the elements, units and active view of the document, not the values changed on kept elements.
+    /// The roll back restores the elements, units, active view and parameter values of the document, not the other values changed on kept elements.
     /// </summary>
     public class Transaction : IDisposable
     {
         private readonly Document _document;
         private FailureHandlingOptions _failureHandlingOptions = new FailureHandlingOptions();
-        private (Dictionary<int, Element>, Units, View) _snapshot;
+        private (Dictionary<int, Element>, Units, View, Action[]) _snapshot;
 
         public Transaction(Document document, string name)
         {
@@ -329,12 +335,12 @@ namespace Autodesk.Revit.DB
 
     /// <summary>
     /// Groups transactions: rolling the group back undoes the transactions committed in it (their elements
-    /// units and active view, as <see cref="Transaction"/> does).
+    /// units, active view and parameter values, as <see cref="Transaction"/> does).
     /// </summary>
     public class TransactionGroup : IDisposable
     {
         private readonly Document _document;
-        private (Dictionary<int, Element>, Units, View) _snapshot;
+        private (Dictionary<int, Element>, Units, View, Action[]) _snapshot;
 
         public TransactionGroup(Document document, string name)
         {

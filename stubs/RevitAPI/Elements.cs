@@ -83,6 +83,8 @@ namespace Autodesk.Revit.DB
 
         public GeometryElement get_Geometry(Options options) => GetGeometry();
 
+        internal IEnumerable<Parameter> Parameters => _parameters.Values;
+
         internal virtual GeometryElement GetGeometry() => null;
 
         internal void Attach(Document document, ElementId id)
@@ -248,6 +250,16 @@ namespace Autodesk.Revit.DB
         public double AsDouble() => _double;
 
         public string AsString() => _string;
+
+        /// <summary>
+        /// Keeps the value, for a roll back to restore.
+        /// </summary>
+        internal Action Snapshot()
+        {
+            (double number, string text) = (_double, _string);
+
+            return () => (_double, _string) = (number, text);
+        }
     }
 
     public class ProjectInformation : Element

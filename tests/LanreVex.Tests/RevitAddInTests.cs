@@ -85,15 +85,35 @@ namespace LanreVex.Tests
         }
 
         [Fact]
-        public void WithoutServerTheDocumentIsLeftAsItWas()
+        public void WithoutServerOrWithASurfaceOutsideItsMeshTheDocumentIsLeftAsItWas()
         {
             var project = new RevitProject();
             var elements = new FilteredElementCollector(project.Document).ToElementIds();
+            var mainPanel = new MainPanelModel(project.CommandData);
+            int progressBarCloses = 0;
+            mainPanel.GetSurfaceModelBase.ProgressBar.OnProgressBarClose += () => progressBarCloses++;
             ClientApi.Settings.ApiUrl = new Uri("http://127.0.0.1:9/api/");
 
-            new MainPanelModel(project.CommandData).GetSurface();
+            mainPanel.GetSurface();
+            _server.UseServer();
+            ClientApi.Authorization.LoginAsync("ada@example.com", "lovelace", false).Wait();
+            Surface surface = SampleSurface();
+            surface.Polylines[0][2] = new SurfacePoint(45, 39, 0);
+            string served = Path.Combine(ApiServer.RepositoryRoot, "stubs", "LanreVexApiServer", "bin", "Debug", "net10.0", "data", "sample-surface.json");
+            string sample = File.ReadAllText(served);
 
-            Assert.Equal(new[] { "The server does not respond or there is no Internet connection." }, _dialogs.Messages);
+            try
+            {
+                File.WriteAllText(served, JsonConvert.SerializeObject(surface));
+                mainPanel.GetSurface();
+            }
+            finally
+            {
+                File.WriteAllText(served, sample);
+            }
+
+            Assert.Equal(new[] { "The server does not respond or there is no Internet connection.", "The surface could not be built in the document." }, _dialogs.Messages);
+            Assert.Equal(2, progressBarCloses);
             Assert.Equal(elements, new FilteredElementCollector(project.Document).ToElementIds());
             Assert.Equal("{3D}", project.Document.ActiveView.Name);
         }
@@ -106,10 +126,19 @@ namespace LanreVex.Tests
             mainPanel.GetSurface();
             ElementId topography = project.All<TopographySurface>().Single().Id;
             GroupType userLines = UserGroupNamed(project, "Polyline_1");
+            Parameter latitude = project.Document.ProjectInformation.LookupParameter("Latitude");
+
+            using (var transaction = new Transaction(project.Document, "An earlier surface's latitude"))
+            {
+                transaction.Start();
+                latitude.Set(51.5007);
+                transaction.Commit();
+            }
 
             mainPanel.GetSurface();
 
             Assert.Single(_dialogs.Messages);
+            Assert.Equal(51.5007, latitude.AsDouble());
             Assert.Equal(topography, project.All<TopographySurface>().Single().Id);
             Assert.Contains(project.All<GroupType>(), type => type.Name == "Road");
 

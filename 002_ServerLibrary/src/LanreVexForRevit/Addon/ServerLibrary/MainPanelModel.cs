@@ -54,6 +54,12 @@ namespace LanreVex.Revit.App
                 MessageMapper.ShowServerConnectionErrorMessage(ex.Message);
                 return;
             }
+            catch (Exception ex)
+            {
+                _progressBar.Close();
+                MessageBox.Show("The surface could not be built in the document.", ex.Message);
+                return;
+            }
 
             GetSurfaceModel model = _getSurfaceModel = new GetSurfaceModel(_revit, surface, false, _progressBar);
             bool isSceneCleared = false;
