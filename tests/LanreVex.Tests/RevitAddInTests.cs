@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
@@ -85,7 +86,7 @@ namespace LanreVex.Tests
         }
 
         [Fact]
-        public void WithoutServerOrWithASurfaceOutsideItsMeshTheDocumentIsLeftAsItWas()
+        public async Task WithoutServerOrWithASurfaceOutsideItsMeshTheDocumentIsLeftAsItWas()
         {
             var project = new RevitProject();
             var elements = new FilteredElementCollector(project.Document).ToElementIds();
@@ -96,7 +97,7 @@ namespace LanreVex.Tests
 
             mainPanel.GetSurface();
             _server.UseServer();
-            ClientApi.Authorization.LoginAsync("ada@example.com", "lovelace", false).Wait();
+            await ClientApi.Authorization.LoginAsync("ada@example.com", "lovelace", false);
             Surface surface = SampleSurface();
             surface.Polylines[0][2] = new SurfacePoint(45, 39, 0);
             string served = Path.Combine(ApiServer.RepositoryRoot, "stubs", "LanreVexApiServer", "bin", "Debug", "net10.0", "data", "sample-surface.json");
