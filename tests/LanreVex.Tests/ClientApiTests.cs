@@ -73,9 +73,11 @@ namespace LanreVex.Tests
             bool sameUrlKeepsLogin = ClientApi.Authorization.IsAuthorized;
             File.WriteAllText(config, "{ \"ApiEndpointUrl\": \"http://127.0.0.1:1/api/\", \"LanreVexSiteUrl\": \"http://127.0.0.1:1/site/\" }");
             ClientApi.Settings.TryToReadConfigFromFile(config);
+            File.WriteAllText(config, "{ \"LanreVexSiteUrl\": \"http://127.0.0.1:2/site/\" }");
+            ClientApi.Settings.TryToReadConfigFromFile(config);
 
             Assert.True(sameUrlKeepsLogin);
-            Assert.Equal(new Uri("http://127.0.0.1:1/site/"), ClientApi.Settings.LanreVexSiteUrl);
+            Assert.Equal(new Uri("http://127.0.0.1:2/site/"), ClientApi.Settings.LanreVexSiteUrl);
             Assert.Equal(new Uri("http://127.0.0.1:1/api/"), ClientApi.Settings.ApiUrl);
             Assert.False(ClientApi.Authorization.IsAuthorized);
             Assert.Equal(new Uri("https://api-advanced.mapsite.example/api/"), new Settings().ApiUrl);

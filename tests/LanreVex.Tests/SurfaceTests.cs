@@ -46,7 +46,12 @@ namespace LanreVex.Tests
                 new Building { Vertices = new[] { new SurfacePoint(50, 50, 0), new SurfacePoint(60, 50, 0) } }
             };
 
-            Surface normalized = new Normalization().GetNormalizedSurface(surface);
+            var normalization = new Normalization();
+            Surface normalized = normalization.GetNormalizedSurface(surface);
+            // A second surface, of another grid and on flat ground at 0 m, with a building partly off it.
+            Surface flat = PlaneSurface(2, 20, (x, y) => 0);
+            flat.Buildings = new[] { new Building { Vertices = new[] { new SurfacePoint(30, 30, 5), new SurfacePoint(50, 30, 5), new SurfacePoint(30, 30, 5) } } };
+            Surface normalizedFlat = normalization.GetNormalizedSurface(flat);
 
             SurfacePoint[] polyline = normalized.Polylines[0];
             Assert.All(polyline, point => Assert.Equal(Height(point.X, point.Y), point.Z, 6));
@@ -58,19 +63,24 @@ namespace LanreVex.Tests
             Assert.All(normalized.Buildings[0].Vertices, point => Assert.Equal(Height(point.X, point.Y), point.Z, 6));
             Assert.All(normalized.Buildings[1].Vertices, point => Assert.Equal(Height(35, 35), point.Z, 6));
             Assert.All(normalized.Buildings[2].Vertices, point => Assert.Equal(100, point.Z));
+            Assert.All(surface.Buildings.SelectMany(building => building.Vertices), point => Assert.Equal(0, point.Z));
+            Assert.All(normalizedFlat.Buildings[0].Vertices, point => Assert.Equal(0, point.Z));
         }
 
         private static double Height(double x, double y) => 100 + 0.2 * x + 0.1 * y;
 
-        private static Surface PlaneSurface()
+        private static Surface PlaneSurface(int meshCount = 4, double step = 10, Func<double, double, double> height = null)
         {
+            int side = meshCount + 1;
+            height = height ?? Height;
+
             return new Surface
             {
-                MeshCount = 4,
+                MeshCount = meshCount,
                 BuildingInfo = true,
                 Coordinate = new Coordinate(),
                 BoundingBoxes = new BoundingBox(),
-                Meshes = Enumerable.Range(0, 25).Select(i => new SurfacePoint(i % 5 * 10, i / 5 * 10, Height(i % 5 * 10, i / 5 * 10))).ToArray()
+                Meshes = Enumerable.Range(0, side * side).Select(i => new SurfacePoint(i % side * step, i / side * step, height(i % side * step, i / side * step))).ToArray()
             };
         }
     }

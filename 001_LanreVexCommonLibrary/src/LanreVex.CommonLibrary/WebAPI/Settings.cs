@@ -96,8 +96,9 @@ namespace LanreVex.CommonLibrary.WebAPI
                 {
                     var json = r.ReadToEnd();
                     var items = (JObject)JsonConvert.DeserializeObject(json);
-                    ApiUrl = new Uri(items["ApiEndpointUrl"]?.Value<string>());
-                    LanreVexSiteUrl = new Uri(items["LanreVexSiteUrl"]?.Value<string>());
+                    // A key the file leaves out keeps its address: the setters ignore null.
+                    ApiUrl = items.Value<string>("ApiEndpointUrl") is string apiUrl ? new Uri(apiUrl) : null;
+                    LanreVexSiteUrl = items.Value<string>("LanreVexSiteUrl") is string siteUrl ? new Uri(siteUrl) : null;
                 }
             }
         }

@@ -104,6 +104,7 @@ namespace LanreVex.CommonLibrary.WebAPI.Surface
         public void CloneSurface(Surface surface)
         {
             _surface = new Surface();
+            _stepByX = _stepByY = _maxSurfaceX = _maxSurfaceY = _minSurfaceX = _minSurfaceY = null;
             _surface.Width = surface.Width;
             _surface.Height = surface.Height;
             _surface.MeshCount = surface.MeshCount;
@@ -125,10 +126,15 @@ namespace LanreVex.CommonLibrary.WebAPI.Surface
             };
 
             _surface.Meshes = surface.Meshes.Clone() as SurfacePoint[];
-            if (surface.Polylines.Length > 0)
+            if (surface.Polylines?.Length > 0)
                 _surface.Polylines = surface.Polylines.Clone() as SurfacePoint[][];
             if (surface.BuildingInfo)
-                _surface.Buildings = surface.Buildings.Clone() as Building[];
+                _surface.Buildings = surface.Buildings.Select(building =>
+                {
+                    // A building is copied with its array of vertices: normalizing it leaves the caller's as they were.
+                    building.Vertices = building.Vertices.Clone() as SurfacePoint[];
+                    return building;
+                }).ToArray();
         }
 
         public Surface GetNormalizedSurface(Surface surface)
@@ -236,14 +242,14 @@ namespace LanreVex.CommonLibrary.WebAPI.Surface
                 }
                 else
                 {
-                    building.Vertices[i].Z = 0;
+                    building.Vertices[i].Z = double.NaN;
                     anyIsUnderMesh = true;
                 }
             }
 
             if (anyIsUnderMesh)
             {
-                double minZ = building.Vertices.Where(point => Math.Abs(point.Z - 0) > 1e-11).Min(point => point.Z);
+                double minZ = building.Vertices.Where(point => !double.IsNaN(point.Z)).Min(point => point.Z);
                 for (int i = 0; i < building.Vertices.Length; i++)
                 {
                     building.Vertices[i].Z = minZ;
