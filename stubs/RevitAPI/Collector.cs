@@ -34,13 +34,14 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>
-        /// Collects the model elements the view shows: those whose category is not hidden in it.
+        /// Collects the elements the view holds: the model elements whose category is not hidden in it, and the
+        /// elements of no category (sketch planes, views, families, materials).
         /// </summary>
         public FilteredElementCollector(Document document, ElementId viewId)
             : this(document)
         {
             var view = (View)document.GetElement(viewId);
-            _filters.Add(element => element.Category?.CategoryType == CategoryType.Model && !view.GetCategoryHidden(element.Category.Id));
+            _filters.Add(element => element.Category == null || element.Category.CategoryType == CategoryType.Model && !view.GetCategoryHidden(element.Category.Id));
         }
 
         public FilteredElementCollector OfClass(Type type)

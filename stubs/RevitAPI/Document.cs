@@ -117,6 +117,11 @@ namespace Autodesk.Revit.DB
                 throw new Exceptions.FileNotFoundException("The family file does not exist: " + filename);
             }
 
+            if (!string.Equals(Path.GetExtension(filename), ".rfa", StringComparison.OrdinalIgnoreCase))
+            {
+                throw new Exceptions.ArgumentException("The file is not a family file (.rfa): " + filename);
+            }
+
             // Revit runs on Windows: the family takes the file's name after the last '\'.
             string name = Path.GetFileNameWithoutExtension(filename.Replace('\\', '/'));
 

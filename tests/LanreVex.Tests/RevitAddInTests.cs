@@ -167,7 +167,8 @@ namespace LanreVex.Tests
             Surface surface = SampleSurface();
             surface.Buildings[0].NumberOfFloors = floors;
             surface.Buildings[0].TotalBuildingHeight = height;
-            var model = new GetSurfaceModel(project.CommandData, new Normalization().GetNormalizedSurface(surface), flat);
+            Surface normalized = new Normalization().GetNormalizedSurface(surface);
+            var model = new GetSurfaceModel(project.CommandData, normalized, flat);
             model.ChangeUnitTypeLength(DisplayUnitType.DUT_DECIMAL_FEET);
 
             model.CreateBuildings();
@@ -176,6 +177,7 @@ namespace LanreVex.Tests
             var solid = (Solid)((GeometryInstance)building.get_Geometry(new Options()).Single()).GetInstanceGeometry().Single();
             var heights = solid.Faces.SelectMany(face => face.Triangulate().Vertices).Select(point => point.Z).ToList();
             Assert.Equal(RevitProject.Feet(expectedMeters), heights.Max() - heights.Min(), 6);
+            Assert.Equal(RevitProject.Feet(normalized.Buildings[0].Vertices.Min(point => point.Z) - surface.Coordinate.Altitude), heights.Min(), 6);
             Assert.Equal("Building", building.LookupParameter("LanreVex Building").AsString());
         }
 

@@ -53,7 +53,7 @@ namespace LanreVex.Revit.App
             for (int i = 0; i < elements.Count; i++)
             {
                 ProgressBar.ThrowIfCanceled();
-                ProgressBar.Update("Reading " + elements[i].Category.Name, 20.0 * i / elements.Count);
+                ProgressBar.Update("Reading " + elements[i].Category?.Name, 20.0 * i / elements.Count);
 
                 GltfMesh mesh = ReadElement(elements[i], document);
 
@@ -64,14 +64,14 @@ namespace LanreVex.Revit.App
             }
 
             // Revit's Z axis up becomes glTF's Y axis up.
-            document.RotateGeometry(Math.PI / 2, AxisTypes.X);
+            document.RotateGeometry(-Math.PI / 2, AxisTypes.X);
 
             return document;
         }
 
         private GltfMesh ReadElement(Element element, GltfDocument document)
         {
-            var mesh = new GltfMesh { Name = $"{element.Category.Name} {element.Id}" };
+            var mesh = new GltfMesh { Name = $"{element.Category?.Name} {element.Id}" };
             var primitives = new Dictionary<int, Primitive>();
 
             foreach ((RevitMesh revitMesh, ElementId materialId) in Triangulate(element.get_Geometry(new Options())))
@@ -133,7 +133,7 @@ namespace LanreVex.Revit.App
         /// </summary>
         private GltfMaterial GetMaterial(ElementId materialId, Element element)
         {
-            var material = CurrentRevitDocument.GetElement(materialId) as Material ?? element.Category.Material;
+            var material = CurrentRevitDocument.GetElement(materialId) as Material ?? element.Category?.Material;
             MaterialBuilder builder = GltfMaterial.CreateBuilder();
 
             if (material?.Color != null)

@@ -165,16 +165,19 @@ namespace LanreVex.Revit.App
                         }
                     }
 
-                    using (Transaction transaction = new Transaction(CurrentRevitDocument, "Create group"))
+                    if (elementsInGroup.Count > 0)
                     {
-                        transaction.Start();
+                        using (Transaction transaction = new Transaction(CurrentRevitDocument, "Create group"))
+                        {
+                            transaction.Start();
 
-                        Group group = CurrentRevitDocument.Create.NewGroup(elementsInGroup);
-                        group.GroupType.Name = $"Polyline_{numberOfPolyline}";
+                            Group group = CurrentRevitDocument.Create.NewGroup(elementsInGroup);
+                            group.GroupType.Name = $"Polyline_{numberOfPolyline}";
 
-                        OutdatedElements.Add(group.GroupType.Id);
+                            OutdatedElements.Add(group.GroupType.Id);
 
-                        transaction.Commit();
+                            transaction.Commit();
+                        }
                     }
 
                     numberOfPolyline++;
@@ -343,7 +346,8 @@ namespace LanreVex.Revit.App
                                 symbol.Activate();
                             }
 
-                            var minPoint = new XYZ(0, 0, ConvertMetersInDisplayUnitType(minZValues.Max() - Surface.Coordinate.Altitude));
+                            // Each building's profile already lies at its own height in the family: the instance is placed at the origin.
+                            var minPoint = XYZ.Zero;
                             familyInstance = CurrentRevitDocument.Create.NewFamilyInstance(minPoint, symbol, StructuralType.NonStructural);
                         }
 
@@ -354,6 +358,10 @@ namespace LanreVex.Revit.App
                     }
 
                     File.Delete(destFileExample);
+                }
+                else
+                {
+                    buildingsDocument.Close(false);
                 }
             }
         }
@@ -436,13 +444,13 @@ namespace LanreVex.Revit.App
 
         private string SaveFamilyDocument(string pathTempDirectory, Document familyDocument, SaveAsOptions saveAsOptions)
         {
-            string destFileExample = string.Format(CultureInfo.InvariantCulture, @"{0}\{1}", pathTempDirectory, @"LanreVex_Buildings.rtf");
+            string destFileExample = string.Format(CultureInfo.InvariantCulture, @"{0}\{1}", pathTempDirectory, @"LanreVex_Buildings.rfa");
 
             int indexCopyFile = 1;
 
             while (File.Exists(destFileExample))
             {
-                destFileExample = string.Format(CultureInfo.InvariantCulture, @"{0}\{1}_{2}", pathTempDirectory, indexCopyFile, @"LanreVex_Buildings.rtf");
+                destFileExample = string.Format(CultureInfo.InvariantCulture, @"{0}\{1}_{2}", pathTempDirectory, indexCopyFile, @"LanreVex_Buildings.rfa");
                 indexCopyFile++;
             }
 
