@@ -82,13 +82,13 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                 hash = hash * 29 + RoughnessFactor.GetHashCode();
                 hash = hash * 29 + MetallicFactor.GetHashCode();
                 hash = hash * 29 + AlphaCutoff.GetHashCode();
-                hash = hash * 29 + BaseColor?.GetHashCode() ?? 29;
-                hash = hash * 29 + BaseTexture?.GetHashCode() ?? 29;
-                hash = hash * 29 + MetallicRoughnessTexture?.GetHashCode() ?? 29;
-                hash = hash * 29 + EmissiveFactor?.GetHashCode() ?? 29;
-                hash = hash * 29 + OcclusionTexture?.GetHashCode() ?? 29;
-                hash = hash * 29 + NormalTexture?.GetHashCode() ?? 29;
-                hash = hash * 29 + EmissiveTexture?.GetHashCode() ?? 29;
+                hash = hash * 29 + (BaseColor?.GetHashCode() ?? 29);
+                hash = hash * 29 + (BaseTexture?.GetHashCode() ?? 29);
+                hash = hash * 29 + (MetallicRoughnessTexture?.GetHashCode() ?? 29);
+                hash = hash * 29 + (EmissiveFactor?.GetHashCode() ?? 29);
+                hash = hash * 29 + (OcclusionTexture?.GetHashCode() ?? 29);
+                hash = hash * 29 + (NormalTexture?.GetHashCode() ?? 29);
+                hash = hash * 29 + (EmissiveTexture?.GetHashCode() ?? 29);
                 return hash;
             }
         }

@@ -11,7 +11,8 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         /// </summary>
         public Sampler()
         {
-
+            WrapS = WrapEnum.REPEAT;
+            WrapT = WrapEnum.REPEAT;
         }
 
         public Sampler(MagFilter? magFilter, MinFilter? minFilter, WrapEnum wrapT = WrapEnum.REPEAT, WrapEnum wrapS = WrapEnum.REPEAT)
@@ -65,8 +66,8 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         {
             unchecked
             {
-                int hash = ((17 * 23) + WrapT.GetHashCode()) * 23 + MinFilter?.GetHashCode() ?? 193;
-                hash = hash * 23 + MagFilter?.GetHashCode() ?? 193;
+                int hash = ((17 * 23) + WrapT.GetHashCode()) * 23 + (MinFilter?.GetHashCode() ?? 193);
+                hash = hash * 23 + (MagFilter?.GetHashCode() ?? 193);
                 return hash * 23 + WrapS.GetHashCode();
             }
         }
@@ -87,7 +88,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                 writer.WriteValue(MinFilter);
             }
 
-            if (MagFilter.HasValue || MinFilter.HasValue)
+            if (MagFilter.HasValue || MinFilter.HasValue || WrapS != WrapEnum.REPEAT || WrapT != WrapEnum.REPEAT)
             {
                 writer.WritePropertyName("wrapS");
                 writer.WriteValue(WrapS);
@@ -132,7 +133,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
 
         public Sampler Clone()
         {
-            return new Sampler(MagFilter, MinFilter, WrapT, WrapS);
+            return new Sampler(MagFilter, MinFilter, WrapT, WrapS) { Name = Name };
         }
     }
 }

@@ -10,7 +10,9 @@ using GLTFEngine.Primitives;
 using GLTFEngine.Primitives.Animation;
 using GLTFEngine.Primitives.CameraPrimitives;
 using GLTFEngine.Primitives.MaterialPrimitives;
+using GLTFEngine.Primitives.MemoryManagment;
 using GLTFEngine.Primitives.MeshPrimitives;
+using Newtonsoft.Json;
 using Xunit;
 using Sampler = GLTFEngine.Primitives.MaterialPrimitives.Sampler;
 
@@ -40,11 +42,14 @@ namespace LanreVex.Tests
             GltfDocument document = BuildDocument();
             document.ShiftGeometry(new Vector3(0, 0, 1));
             document.Build();
+            document.Scenes.Add(new Scene());
+            document.Samplers.AddRange(new[] { new Sampler(null, null, WrapEnum.CLAMP_TO_EDGE, WrapEnum.MIRRORED_REPEAT), new Sampler() });
             WriteResult result = Save(document, fileName, type);
 
             GltfDocument loaded = Load(result.PathToDocument);
             GltfDocument expected = BuildDocument();
             expected.ShiftGeometry(new Vector3(0, 0, 1));
+            expected.Samplers.AddRange(new[] { new Sampler(null, null, WrapEnum.CLAMP_TO_EDGE, WrapEnum.MIRRORED_REPEAT), new Sampler() });
 
             Assert.Equal(Path.Combine(_folder, fileName), result.PathToDocument);
             Assert.Equal(type == GltfTypes.Gltf, File.Exists(Path.Combine(_folder, "full.bin")));
@@ -56,6 +61,24 @@ namespace LanreVex.Tests
             Assert.Equal(new float[] { 0, 1 }, loaded.Animations[0].Samplers[0].InputValues);
             Assert.Equal(2f, loaded.Skins[0].Matrices[0][12]);
             Assert.Equal("LanreVex", loaded.Extras.GetPropertyByName("source"));
+            Assert.Equal((WrapEnum.REPEAT, WrapEnum.REPEAT), (loaded.Samplers[1].WrapS, loaded.Samplers[1].WrapT));
+        }
+
+        [Fact]
+        public void OneByteJointsAndNormalizedColorsAreRead()
+        {
+            string buffer = Convert.ToBase64String(new byte[] { 1, 2, 3, 4, 255, 0, 51, 255 });
+            string gltf = Path.Combine(_folder, "bytes.gltf");
+            File.WriteAllText(gltf, "{ \"asset\": { \"version\": \"2.0\" }, \"meshes\": [ { \"primitives\": [ { \"attributes\": { \"JOINTS_0\": 0, \"COLOR_0\": 1 } } ] } ], " +
+                                    "\"accessors\": [ { \"bufferView\": 0, \"componentType\": 5121, \"count\": 1, \"type\": \"VEC4\" }, " +
+                                    "{ \"bufferView\": 0, \"byteOffset\": 4, \"componentType\": 5121, \"normalized\": true, \"count\": 1, \"type\": \"VEC4\" } ], " +
+                                    "\"bufferViews\": [ { \"buffer\": 0, \"byteLength\": 8 } ], " +
+                                    $"\"buffers\": [ {{ \"byteLength\": 8, \"uri\": \"data:application/octet-stream;base64,{buffer}\" }} ] }}");
+
+            MeshAttributes attributes = Load(gltf).Meshes[0].Primitives[0].MeshAttributes;
+
+            Assert.Equal(new Vector4(1, 2, 3, 4), attributes.Joints_0.Single());
+            Assert.Equal(new Vector4(1, 0, 0.2f, 1), attributes.Colors_0.Single());
         }
 
         [Fact]
@@ -86,6 +109,8 @@ namespace LanreVex.Tests
 
             WriteResult external = Save(BuildDocument(pngPath), "external.gltf", GltfTypes.Gltf);
             Save(BuildDocument(pngPath), "embedded.gltf", GltfTypes.Embedded);
+            string embeddedJson = Path.Combine(_folder, "embedded.gltf");
+            File.WriteAllText(embeddedJson, File.ReadAllText(embeddedJson).Replace("\"uri\": \"data:image", "\"extras\": { \"note\": 1 }, \"uri\": \"data:image"));
 
             Assert.Equal(Path.Combine(_folder, "Textures", "image01.png"), external.PathsToTextures.Single());
             Assert.Equal(Png, File.ReadAllBytes(external.PathsToTextures[0]));
@@ -107,13 +132,14 @@ namespace LanreVex.Tests
             document.ShiftGeometry(new Vector3(1, 0, 0));
             document.ScaleGeometry(new Vector3(2, 1, 1));
             document.RotateGeometry(Math.PI / 2, AxisTypes.Z);
+            document.RotateGeometry(Math.PI / 2, AxisTypes.X);
 
             Node root = document.Nodes[0];
             Assert.Equal(new double[] { 1, 2, 3 }, root.Translation);
             Assert.Equal(new double[] { 6, 6, 6 }, root.Scale);
             Assert.All(root.Rotation, component => Assert.Equal(0.5, component, 6));
             Assert.Null(document.Nodes[1].Translation);
-            Assert.Equal(new Vector3(0, 4, 0), document.Meshes[0].Primitives[0].MeshAttributes.Positions[1]);
+            Assert.Equal(new Vector3(0, 0, 4), document.Meshes[0].Primitives[0].MeshAttributes.Positions[1]);
         }
 
         [Fact]
@@ -158,6 +184,8 @@ namespace LanreVex.Tests
         public void CloneIsDeep()
         {
             GltfDocument document = BuildDocument();
+            document.Textures.Add(new Texture());
+            document.Images.Add(new Image { BufferView = 0, MimeType = MimeTypes.image_png });
 
             GltfDocument clone = document.Clone();
             clone.Meshes[0].Primitives[0].MeshAttributes.Positions[0] = new Vector3(9, 9, 9);
@@ -166,6 +194,25 @@ namespace LanreVex.Tests
             Assert.True(document.Clone().Equals(document));
             Assert.Equal(new Vector3(0, 0, 0), document.Meshes[0].Primitives[0].MeshAttributes.Positions[0]);
             Assert.DoesNotContain(7, document.Nodes[0].Children);
+            Assert.Equal((0, MimeTypes.image_png), (clone.Images[0].BufferView, clone.Images[0].MimeType));
+        }
+
+        [Fact]
+        public void ItemsMissingAnArrayAreUnequalToThoseWithOneAndStillHashAndSerialize()
+        {
+            GltfDocument document = BuildDocument();
+            GltfDocument other = document.Clone();
+            other.Meshes[0].Weights = null;
+            var bounded = new Accessor(0, 0, ComponentType.FLOAT, 1, 0, 1, ContainerType.SCALAR);
+            var json = new StringWriter();
+
+            new Skin().Serialize(new JsonTextWriter(json));
+
+            Assert.False(document.Equals(other));
+            Assert.False(new Skin(new[] { 1 }).Equals(new Skin()));
+            Assert.False(bounded.Equals(new Accessor()));
+            Assert.Contains(new Skin(), new HashSet<Skin> { new Skin() });
+            Assert.Equal("{}", json.ToString());
         }
 
         [Fact]

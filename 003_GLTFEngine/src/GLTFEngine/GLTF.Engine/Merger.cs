@@ -121,7 +121,7 @@ namespace GLTFEngine
             {
                 if (skin.Skeleton > -1)
                     skin.Skeleton += _finalDocument.Nodes.Count;
-                for (var index = 0; index < skin.Joints.Length; index++)
+                for (var index = 0; index < skin.Joints?.Length; index++)
                     skin.Joints[index] += _finalDocument.Nodes.Count;
             }
         }
@@ -176,12 +176,12 @@ namespace GLTFEngine
 
             foreach (var scene in _copyOfSecondDoc.Scenes)
             {
-                for (var index = 0; index < scene.Nodes.Length; index++)
+                for (var index = 0; index < scene.Nodes?.Length; index++)
                     scene.Nodes[index] += _finalDocument.Nodes.Count;
             }
         }
 
-        private void MergeMainScene() => _finalDocument.Scenes[0].Nodes = _finalDocument.Scenes[0].Nodes
-            .Concat(_copyOfSecondDoc.Scenes[0].Nodes).ToArray();
+        private void MergeMainScene() => _finalDocument.Scenes[0].Nodes = (_finalDocument.Scenes[0].Nodes ?? new int[0])
+            .Concat(_copyOfSecondDoc.Scenes[0].Nodes ?? new int[0]).ToArray();
     }
 }

@@ -517,8 +517,8 @@ namespace GLTFEngine
                         if (axis == AxisTypes.X)
                         {
                             rotatePosition.X = position.X;
-                            rotatePosition.Y = (float)(Math.Round(position.Y * Math.Cos(angle) + position.Z * Math.Sin(angle), roundDigits));
-                            rotatePosition.Z = (float)(Math.Round(-position.Y * Math.Sin(angle) + position.Z * Math.Cos(angle), roundDigits));
+                            rotatePosition.Y = (float)(Math.Round(position.Y * Math.Cos(angle) - position.Z * Math.Sin(angle), roundDigits));
+                            rotatePosition.Z = (float)(Math.Round(position.Y * Math.Sin(angle) + position.Z * Math.Cos(angle), roundDigits));
                         }
                         else if (axis == AxisTypes.Y)
                         {
@@ -1102,7 +1102,7 @@ namespace GLTFEngine
         {
             writer.WritePropertyName("scene");
 
-            if(MainScene < 0 || MainScene > Scenes.Count)
+            if(MainScene < 0 || MainScene >= Scenes.Count)
                 writer.WriteValue(0);
             else
                 writer.WriteValue(MainScene);

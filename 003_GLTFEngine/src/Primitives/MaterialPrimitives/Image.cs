@@ -71,7 +71,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                 if (Uri?.Equals(other.Uri) ?? other.Uri == null)
                 {
 
-                    return ImageContent?.SequenceEqual(other.ImageContent) ?? other.ImageContent == null;
+                    return ImageContent == null ? other.ImageContent == null : other.ImageContent != null && ImageContent.SequenceEqual(other.ImageContent);
                 }
             }
             return false;
@@ -131,6 +131,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
 
         public void Deserialize(JsonTextReader jsonReader)
         {
+            var depth = jsonReader.Depth;
             while (jsonReader.Read())
             {
                 if (jsonReader.Value?.ToString() == "uri")
@@ -151,7 +152,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                 {
                     this.BufferView = jsonReader.ReadAsInt32() ?? -1;
                 }
-                else if (jsonReader.TokenType == JsonToken.EndObject)
+                else if (jsonReader.TokenType == JsonToken.EndObject && depth == jsonReader.Depth)
                 {
                     break;
                 }
@@ -162,6 +163,8 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         {
             var clone = new Image(this.Uri);
             clone.ImageContent = ImageContent?.Clone() as byte[];
+            clone.BufferView = BufferView;
+            clone.MimeType = MimeType;
             if (!string.IsNullOrEmpty(Name))
                 clone.Name = string.Copy(Name);
             return clone;

@@ -117,8 +117,8 @@ namespace GLTFEngine.Primitives.MemoryManagment
                 && Normalized == other.Normalized
                 && Offset == other.Offset
                 && (Sparse?.Equals(other.Sparse) ?? other.Sparse == null)
-                && (Max?.SequenceEqual(other.Max) ?? other.Max == null)
-                && (Min?.SequenceEqual(other.Min) ?? other.Min == null);
+                && (Max == null ? other.Max == null : other.Max != null && Max.SequenceEqual(other.Max))
+                && (Min == null ? other.Min == null : other.Min != null && Min.SequenceEqual(other.Min));
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace GLTFEngine.Primitives.MemoryManagment
             hash = (hash * 29) + ContainerType.GetHashCode();
             hash = (hash * 29) + Normalized.GetHashCode();
             hash = (hash * 29) + Offset.GetHashCode();
-            hash = (hash * 29) + Sparse?.GetHashCode() ?? 17;
+            hash = (hash * 29) + (Sparse?.GetHashCode() ?? 17);
             if (Max != null)
                 foreach (float value in Max)
                     hash = (hash * 29) + value.GetHashCode();

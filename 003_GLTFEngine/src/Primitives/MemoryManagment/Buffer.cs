@@ -65,7 +65,7 @@ namespace GLTFEngine.Primitives.MemoryManagment
         /// </summary>
         /// <param name="other"></param>
         /// <returns></returns>
-        public bool Equals(Buffer other) => other != null && (BufferContent?.SequenceEqual(other.BufferContent) ?? other.BufferContent == null);
+        public bool Equals(Buffer other) => other != null && (BufferContent == null ? other.BufferContent == null : other.BufferContent != null && BufferContent.SequenceEqual(other.BufferContent));
 
         /// <summary>
         /// Check if the buffers are equal.
@@ -155,7 +155,7 @@ namespace GLTFEngine.Primitives.MemoryManagment
                 }
                 else
                 {
-                    BufferContent = LoadByteContentFromUri();
+                    BufferContent = LoadByteContentFromUri() ?? throw new InvalidDataException("The buffer's uri is neither a data uri nor a file: " + Uri);
                 }
                 Uri = null;
             }

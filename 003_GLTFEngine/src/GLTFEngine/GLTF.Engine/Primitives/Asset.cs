@@ -44,7 +44,7 @@ namespace GLTFEngine.Primitives
 
         public Asset Clone()
         {
-            var asset = new Asset();
+            var asset = new Asset { Generator = Generator, Version = Version, MinVersion = MinVersion };
 
             if (!string.IsNullOrEmpty(Copyright)) asset.Copyright = string.Copy(Copyright);
             return asset;

@@ -29,11 +29,14 @@ namespace GLTFEngine.Primitives
                 writer.WriteValue(Name);
             }
 
-            writer.WritePropertyName("nodes");
-            writer.WriteStartArray();
-            foreach (var i in Nodes)
-                writer.WriteValue(i);
-            writer.WriteEndArray();
+            if (Nodes != null)
+            {
+                writer.WritePropertyName("nodes");
+                writer.WriteStartArray();
+                foreach (var i in Nodes)
+                    writer.WriteValue(i);
+                writer.WriteEndArray();
+            }
             writer.WriteEndObject();
         }
 
@@ -61,7 +64,7 @@ namespace GLTFEngine.Primitives
             var scene = new Scene();
 
             if (!string.IsNullOrEmpty(Name)) scene.Name = string.Copy(Name);
-            if (Nodes != null && Nodes.Length != 0) scene.Nodes = Nodes.Clone() as int[];
+            if (Nodes != null) scene.Nodes = Nodes.Clone() as int[];
 
             return scene;
         }

@@ -45,7 +45,7 @@ namespace GLTFEngine.Primitives.CameraPrimitives
             return other != null && 
                     (Perspective?.Equals(other.Perspective) ?? other.Perspective == null) &&
                     (Orthographic?.Equals(other.Orthographic) ?? other.Orthographic == null) && 
-                    CameraType.Equals(other.CameraType);
+                    CameraType.Equals(other.CameraType) && Name == other.Name;
         }
 
         public override bool Equals(object obj)
@@ -114,7 +114,7 @@ namespace GLTFEngine.Primitives.CameraPrimitives
             writer.WriteStartObject();
 
             writer.WritePropertyName(GltfSchemaName.Type);
-            writer.WriteValue(CameraType.ToString().ToLower());
+            writer.WriteValue(CameraType.ToString().ToLowerInvariant());
 
             if(Perspective != null)
             {
@@ -154,6 +154,7 @@ namespace GLTFEngine.Primitives.CameraPrimitives
             }
 
             clone.CameraType = CameraType;
+            clone.Name = Name;
 
             return clone;
         }

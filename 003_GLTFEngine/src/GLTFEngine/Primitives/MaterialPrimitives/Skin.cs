@@ -57,7 +57,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         public bool Equals(Skin other)
         {
             return other != null && Skeleton == other.Skeleton &&
-                    (Joints?.SequenceEqual(other.Joints) ?? other.Joints == null) &&
+                    (Joints == null ? other.Joints == null : other.Joints != null && Joints.SequenceEqual(other.Joints)) &&
                     (Matrices?.CompareMatrices(other.Matrices) ?? other.Matrices == null);
         }
 
@@ -80,7 +80,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
             var hash = 17;
 
             hash = hash * 23 + Skeleton;
-            foreach (var item in Joints)
+            foreach (var item in Joints ?? Enumerable.Empty<int>())
             {
                 hash = hash * 29 + item;
             }
@@ -157,13 +157,16 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                 writer.WriteValue(Skeleton);
             }
 
-            writer.WritePropertyName(GltfSchemaName.Joints);
-            writer.WriteStartArray();
-            foreach(var joint in Joints)
+            if (Joints != null)
             {
-                writer.WriteValue(joint);
+                writer.WritePropertyName(GltfSchemaName.Joints);
+                writer.WriteStartArray();
+                foreach(var joint in Joints)
+                {
+                    writer.WriteValue(joint);
+                }
+                writer.WriteEndArray();
             }
-            writer.WriteEndArray();
 
             if(!string.IsNullOrEmpty(Name))
             {
@@ -273,7 +276,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
             clone.InverseBindMatrices = InverseBindMatrices;
             clone.Skeleton = Skeleton;
 
-            if (Joints != null && Joints.Length != 0)
+            if (Joints != null)
             {
                 clone.Joints = Joints.Clone() as int[];
             }

@@ -45,8 +45,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         /// <returns><c>True</c> if <paramref name="other"/> has the same value as the this instance; otherwise, <c>false</c>.</returns>
         public bool Equals(Texture other)
         {
-            return other != null && ImageIndex > -1 && ImageIndex == other.ImageIndex
-                                && SamplerIndex > -1 && SamplerIndex == other.SamplerIndex;
+            return other != null && ImageIndex == other.ImageIndex && SamplerIndex == other.SamplerIndex;
         }
 
         /// <summary>
@@ -140,7 +139,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         /// <returns>The new clone.</returns>
         public Texture Clone()
         {
-            var clone = new Texture(ImageIndex, SamplerIndex);
+            var clone = new Texture { ImageIndex = ImageIndex, SamplerIndex = SamplerIndex };
 
             if (!string.IsNullOrEmpty(Name))
             {

@@ -32,11 +32,11 @@ namespace GLTFEngine.Primitives.MeshPrimitives
         {
             if (other != null)
             {
-                if (PositionPoints?.SequenceEqual(other.PositionPoints) ?? other.PositionPoints == null)
+                if (PositionPoints == null ? other.PositionPoints == null : other.PositionPoints != null && PositionPoints.SequenceEqual(other.PositionPoints))
                 {
-                    if (NormalPoints?.SequenceEqual(other.NormalPoints) ?? other.NormalPoints == null)
+                    if (NormalPoints == null ? other.NormalPoints == null : other.NormalPoints != null && NormalPoints.SequenceEqual(other.NormalPoints))
                     {
-                        return TangentPoints?.SequenceEqual(other.TangentPoints) ?? other.TangentPoints == null;
+                        return TangentPoints == null ? other.TangentPoints == null : other.TangentPoints != null && TangentPoints.SequenceEqual(other.TangentPoints);
                     }
                 }
             }

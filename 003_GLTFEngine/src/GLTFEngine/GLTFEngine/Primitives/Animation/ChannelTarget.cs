@@ -14,6 +14,7 @@ namespace GLTFEngine.Primitives.Animation
 
         internal ChannelTarget()
         {
+            Node = -1;
         }
 
         public int Node { get; internal set; }
@@ -61,7 +62,7 @@ namespace GLTFEngine.Primitives.Animation
             }
 
             writer.WritePropertyName("path");
-            writer.WriteValue(Path.ToString().ToLower());
+            writer.WriteValue(Path.ToString().ToLowerInvariant());
 
             writer.WriteEndObject();
         }

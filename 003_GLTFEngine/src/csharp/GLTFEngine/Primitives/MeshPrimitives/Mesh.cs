@@ -22,7 +22,7 @@ namespace GLTFEngine.Primitives.MeshPrimitives
         public bool Equals(Mesh other)
         {
             return other != null && other.Primitives.SequenceEqual(Primitives) &&
-                   (Weights?.SequenceEqual(other.Weights) ?? other.Weights == null);
+                   (Weights == null ? other.Weights == null : other.Weights != null && Weights.SequenceEqual(other.Weights));
         }
 
         public override bool Equals(object obj)

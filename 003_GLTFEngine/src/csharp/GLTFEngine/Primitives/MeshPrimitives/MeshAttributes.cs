@@ -409,6 +409,8 @@ namespace GLTFEngine.Primitives.MeshPrimitives
             (int offset, int componentSize, int end, int bufferIndex, int stride) =
                 BufferHelper.GetDataFromAccessor(document, index);
             EnsurePositiveStride(stride);
+            // Normalized integers are read as fractions of their largest value (255 for a byte, 65535 for a ushort).
+            float scale = document.Accessors[index].Normalized ? (1 << (8 * componentSize)) - 1 : 1;
 
             if (componentSize == 4) // Float
             {
@@ -426,10 +428,21 @@ namespace GLTFEngine.Primitives.MeshPrimitives
                 for (int bufferStart = offset; bufferStart < end; bufferStart += stride)
                 {
                     vectors.Add(new Vector4(
-                        BitConverter.ToUInt16(document.Buffers[bufferIndex].BufferContent, bufferStart),
-                        BitConverter.ToUInt16(document.Buffers[bufferIndex].BufferContent, bufferStart + componentSize),
-                        BitConverter.ToUInt16(document.Buffers[bufferIndex].BufferContent, bufferStart + componentSize * 2),
-                        BitConverter.ToUInt16(document.Buffers[bufferIndex].BufferContent, bufferStart + componentSize * 3)));
+                        BitConverter.ToUInt16(document.Buffers[bufferIndex].BufferContent, bufferStart) / scale,
+                        BitConverter.ToUInt16(document.Buffers[bufferIndex].BufferContent, bufferStart + componentSize) / scale,
+                        BitConverter.ToUInt16(document.Buffers[bufferIndex].BufferContent, bufferStart + componentSize * 2) / scale,
+                        BitConverter.ToUInt16(document.Buffers[bufferIndex].BufferContent, bufferStart + componentSize * 3) / scale));
+                }
+            }
+            else if (componentSize == 1) // UByte
+            {
+                for (int bufferStart = offset; bufferStart < end; bufferStart += stride)
+                {
+                    vectors.Add(new Vector4(
+                        document.Buffers[bufferIndex].BufferContent[bufferStart] / scale,
+                        document.Buffers[bufferIndex].BufferContent[bufferStart + 1] / scale,
+                        document.Buffers[bufferIndex].BufferContent[bufferStart + 2] / scale,
+                        document.Buffers[bufferIndex].BufferContent[bufferStart + 3] / scale));
                 }
             }
 
