@@ -71,7 +71,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                 if (Uri?.Equals(other.Uri) ?? other.Uri == null)
                 {
 
-                    return ImageContent == null ? other.ImageContent == null : other.ImageContent != null && ImageContent.SequenceEqual(other.ImageContent);
+                    return ImageContent.CompareLists(other.ImageContent);
                 }
             }
             return false;

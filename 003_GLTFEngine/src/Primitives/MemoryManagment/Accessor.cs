@@ -1,4 +1,5 @@
 using GLTFEngine.Enums;
+using GLTFEngine.Extension;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -117,8 +118,8 @@ namespace GLTFEngine.Primitives.MemoryManagment
                 && Normalized == other.Normalized
                 && Offset == other.Offset
                 && (Sparse?.Equals(other.Sparse) ?? other.Sparse == null)
-                && (Max == null ? other.Max == null : other.Max != null && Max.SequenceEqual(other.Max))
-                && (Min == null ? other.Min == null : other.Min != null && Min.SequenceEqual(other.Min));
+                && Max.CompareLists(other.Max)
+                && Min.CompareLists(other.Min);
         }
 
         /// <summary>

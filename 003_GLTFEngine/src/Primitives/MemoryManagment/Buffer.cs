@@ -1,3 +1,4 @@
+using GLTFEngine.Extension;
 using Newtonsoft.Json;
 using System;
 using System.IO;
@@ -65,7 +66,7 @@ namespace GLTFEngine.Primitives.MemoryManagment
         /// </summary>
         /// <param name="other"></param>
         /// <returns></returns>
-        public bool Equals(Buffer other) => other != null && (BufferContent == null ? other.BufferContent == null : other.BufferContent != null && BufferContent.SequenceEqual(other.BufferContent));
+        public bool Equals(Buffer other) => other != null && BufferContent.CompareLists(other.BufferContent);
 
         /// <summary>
         /// Check if the buffers are equal.

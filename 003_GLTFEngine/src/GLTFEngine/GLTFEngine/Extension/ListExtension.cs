@@ -6,9 +6,9 @@ namespace GLTFEngine.Extension
     public static class ListExtension
     {
         /// <summary>
-        /// Compares two lists item by item; two missing lists are equal.
+        /// Compares two lists or arrays item by item; two missing ones are equal, a missing one differs from any other.
         /// </summary>
-        public static bool CompareLists<T>(this List<T> list, List<T> otherList)
+        public static bool CompareLists<T>(this IEnumerable<T> list, IEnumerable<T> otherList)
         {
             if (list == null || otherList == null)
             {

@@ -57,7 +57,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         public bool Equals(Skin other)
         {
             return other != null && Skeleton == other.Skeleton &&
-                    (Joints == null ? other.Joints == null : other.Joints != null && Joints.SequenceEqual(other.Joints)) &&
+                    Joints.CompareLists(other.Joints) &&
                     (Matrices?.CompareMatrices(other.Matrices) ?? other.Matrices == null);
         }
 

@@ -1,4 +1,5 @@
 using GLTFEngine.Primitives.MemoryManagment;
+using GLTFEngine.Extension;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -32,11 +33,11 @@ namespace GLTFEngine.Primitives.MeshPrimitives
         {
             if (other != null)
             {
-                if (PositionPoints == null ? other.PositionPoints == null : other.PositionPoints != null && PositionPoints.SequenceEqual(other.PositionPoints))
+                if (PositionPoints.CompareLists(other.PositionPoints))
                 {
-                    if (NormalPoints == null ? other.NormalPoints == null : other.NormalPoints != null && NormalPoints.SequenceEqual(other.NormalPoints))
+                    if (NormalPoints.CompareLists(other.NormalPoints))
                     {
-                        return TangentPoints == null ? other.TangentPoints == null : other.TangentPoints != null && TangentPoints.SequenceEqual(other.TangentPoints);
+                        return TangentPoints.CompareLists(other.TangentPoints);
                     }
                 }
             }

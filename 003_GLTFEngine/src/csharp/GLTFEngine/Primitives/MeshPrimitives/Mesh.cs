@@ -1,4 +1,5 @@
 using GLTFEngine.Primitives.MemoryManagment;
+using GLTFEngine.Extension;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -22,7 +23,7 @@ namespace GLTFEngine.Primitives.MeshPrimitives
         public bool Equals(Mesh other)
         {
             return other != null && other.Primitives.SequenceEqual(Primitives) &&
-                   (Weights == null ? other.Weights == null : other.Weights != null && Weights.SequenceEqual(other.Weights));
+                   Weights.CompareLists(other.Weights);
         }
 
         public override bool Equals(object obj)
