@@ -358,7 +358,7 @@ namespace GLTFEngine
         {
             for (int i = 0; i < Nodes.Count; i++)
             {
-                if (СanTransformNode(i))
+                if (CanTransformNode(i))
                 {
                     if (Nodes[i].Matrix != null && Nodes[i].Matrix.Length > 0)
                     {
@@ -386,7 +386,7 @@ namespace GLTFEngine
         {
             for (int i = 0; i < Nodes.Count; i++)
             {
-                if (СanTransformNode(i))
+                if (CanTransformNode(i))
                 {
                     if (Nodes[i].Matrix != null && Nodes[i].Matrix.Length > 0)
                     {
@@ -421,7 +421,7 @@ namespace GLTFEngine
         {
             for (int i = 0; i < Nodes.Count; i++)
             {
-                if (СanTransformNode(i))
+                if (CanTransformNode(i))
                 {
                     if (Nodes[i].Matrix != null && Nodes[i].Matrix.Length > 0)
                     {
@@ -498,7 +498,7 @@ namespace GLTFEngine
         /// <param name="roundDigits">The round digits.</param>
         public void RotateGeometry(double angle, AxisTypes axis, int roundDigits = 10)
         {
-            if (Math.Abs(angle) < 0.0001)
+            if (Math.Abs(angle) < Constants.E)
             {
                 return;
             }
@@ -554,13 +554,13 @@ namespace GLTFEngine
                     for (int k = 0; k < positions.Count; k++)
                     {
                         Vector3 position = positions[k];
-                        Vector3 rotatePosition = new Vector3();
+                        Vector3 shiftedPosition = new Vector3();
 
-                        rotatePosition.X = position.X + shift.X;
-                        rotatePosition.Y = position.Y + shift.Y;
-                        rotatePosition.Z = position.Z + shift.Z;
+                        shiftedPosition.X = position.X + shift.X;
+                        shiftedPosition.Y = position.Y + shift.Y;
+                        shiftedPosition.Z = position.Z + shift.Z;
 
-                        positions[k] = rotatePosition;
+                        positions[k] = shiftedPosition;
                     }
                 }
             }
@@ -581,13 +581,13 @@ namespace GLTFEngine
                     for (int k = 0; k < positions.Count; k++)
                     {
                         Vector3 position = positions[k];
-                        Vector3 rotatePosition = new Vector3();
+                        Vector3 scaledPosition = new Vector3();
 
-                        rotatePosition.X = position.X * scale.X;
-                        rotatePosition.Y = position.Y * scale.Y;
-                        rotatePosition.Z = position.Z * scale.Z;
+                        scaledPosition.X = position.X * scale.X;
+                        scaledPosition.Y = position.Y * scale.Y;
+                        scaledPosition.Z = position.Z * scale.Z;
 
-                        positions[k] = rotatePosition;
+                        positions[k] = scaledPosition;
                     }
                 }
             }
@@ -730,13 +730,13 @@ namespace GLTFEngine
         {
             var chunks = GlbDocument.ReadBinaryFile(stream);
             
-            using (StringReader sr = new StringReader(Encoding.UTF8.GetString(chunks[0x4E4F534A])))
+            using (StringReader sr = new StringReader(Encoding.UTF8.GetString(chunks[GlbDocument.JsonChunkType])))
             {
                 using JsonTextReader reader = new JsonTextReader(sr);
                 Deserialize(reader);
             }
 
-            Buffers[0].BufferContent = chunks[0x004E4942];
+            Buffers[0].BufferContent = chunks[GlbDocument.BinChunkType];
             
             foreach (Image image in Images)
             {
@@ -762,7 +762,7 @@ namespace GLTFEngine
             GlbDocument.WriteDocumentToStream(this, stream);
         }
 
-        private bool СanTransformNode(int nodeIndex)
+        private bool CanTransformNode(int nodeIndex)
         {
             foreach (var node in Nodes)
             {
@@ -886,11 +886,11 @@ namespace GLTFEngine
 
             if (memoryStream.Length - bufferSizeBefore > 0)
             {
-                BufferView textureBufferView = new BufferView(bufferSizeBefore,
+                BufferView weightBufferView = new BufferView(bufferSizeBefore,
                                                               memoryStream.Length - bufferSizeBefore,                                                              
                                                               BufferViewTargets.ARRAY_BUFFER,
                                                               16);
-                BufferViews.Add(textureBufferView);
+                BufferViews.Add(weightBufferView);
             }
             
             bufferSizeBefore = memoryStream.Length;
@@ -905,11 +905,11 @@ namespace GLTFEngine
 
             if (memoryStream.Length - bufferSizeBefore > 0)
             {
-                BufferView textureBufferView = new BufferView(bufferSizeBefore,
+                BufferView tangentBufferView = new BufferView(bufferSizeBefore,
                                                               memoryStream.Length - bufferSizeBefore,                                                              
                                                               BufferViewTargets.ARRAY_BUFFER,
                                                               16);
-                BufferViews.Add(textureBufferView);
+                BufferViews.Add(tangentBufferView);
             }
         }
 

@@ -128,19 +128,19 @@ namespace GLTFEngine
 
         private void MergeImagesWithChangeIndicesInTextures()
         {
-            var options = new Dictionary<int, int>();
+            var newIndices = new Dictionary<int, int>();
 
             for (var index = 0; index < _copyOfSecondDoc.Images.Count; index++)
             {
                 var image = _copyOfSecondDoc.Images[index];
                 var added = _finalDocument.Images.Add(image);
-                options.Add(index, added);
+                newIndices.Add(index, added);
             }
 
             foreach (var texture in _copyOfSecondDoc.Textures)
             {
-                if (options.ContainsKey(texture.ImageIndex))
-                    texture.ImageIndex = options[texture.ImageIndex];
+                if (newIndices.ContainsKey(texture.ImageIndex))
+                    texture.ImageIndex = newIndices[texture.ImageIndex];
                 if (texture.SamplerIndex > -1)
                     texture.SamplerIndex += _finalDocument.Samplers.Count;
             }
@@ -148,20 +148,20 @@ namespace GLTFEngine
 
         private void MergeMaterialsWithChangeIndicesInMesh()
         {
-            var options = new Dictionary<int, int>();
+            var newIndices = new Dictionary<int, int>();
 
             for (var index = 0; index < _copyOfSecondDoc.Materials.Count; index++)
             {
                 var material = _copyOfSecondDoc.Materials[index];
                 var added = _finalDocument.Materials.Add(material);
-                options.Add(index, added);
+                newIndices.Add(index, added);
             }
 
             foreach (var mesh in _copyOfSecondDoc.Meshes)
             foreach (var primitive in mesh.Primitives)
             {
-                if (options.ContainsKey(primitive.Material))
-                    primitive.Material = options[primitive.Material];
+                if (newIndices.ContainsKey(primitive.Material))
+                    primitive.Material = newIndices[primitive.Material];
             }
         }
 

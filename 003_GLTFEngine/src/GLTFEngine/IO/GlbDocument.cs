@@ -12,8 +12,8 @@ namespace GLTFEngine.IO
     {
         private const uint Magic = 0x46546C67;
         private const uint Version = 2;
-        private const uint JsonChunkType = 0x4E4F534A;
-        private const uint BinChunkType = 0x004E4942;
+        internal const uint JsonChunkType = 0x4E4F534A;
+        internal const uint BinChunkType = 0x004E4942;
         private const int HeaderLength = 12;
         private const int ChunkHeaderLength = 8;
 

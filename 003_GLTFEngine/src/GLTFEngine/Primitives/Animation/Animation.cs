@@ -45,16 +45,16 @@ namespace GLTFEngine.Primitives.Animation
 
         public override int GetHashCode()
         {
-            var hashCode = 0x95;
+            var hashCode = 149;
             
             foreach (var sampler in Samplers)
             {
-                hashCode = hashCode * 0x17 + sampler.GetHashCode();
+                hashCode = hashCode * 23 + sampler.GetHashCode();
             }
             
             foreach (var channel in Channels)
             {
-                hashCode = hashCode * 0x17 + channel.GetHashCode();
+                hashCode = hashCode * 23 + channel.GetHashCode();
             }
 
             return hashCode;

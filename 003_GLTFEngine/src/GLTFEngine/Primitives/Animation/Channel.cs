@@ -43,7 +43,7 @@ namespace GLTFEngine.Primitives.Animation
 
         public override int GetHashCode()
         {
-            return (0x95 * 0x17 + Sampler) * 0x17 + Target.GetHashCode();
+            return (149 * 23 + Sampler) * 23 + Target.GetHashCode();
         }
 
         public void Deserialize(JsonTextReader jsonReader)

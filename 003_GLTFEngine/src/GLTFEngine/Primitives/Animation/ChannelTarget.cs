@@ -38,7 +38,7 @@ namespace GLTFEngine.Primitives.Animation
 
         public override int GetHashCode()
         {
-            return (0x95 * 0x17 + Node) * 0x17 + Path.GetHashCode();
+            return (149 * 23 + Node) * 23 + Path.GetHashCode();
         }
 
         public ChannelTarget Clone()

@@ -65,13 +65,13 @@ namespace GLTFEngine.Primitives.Animation
 
         public override int GetHashCode()
         {
-            var hashCode = 0x95;
+            var hashCode = 149;
 
             if (InputValues != null && InputValues.Count > 0)
             {
                 foreach (var input in InputValues)
                 {
-                    hashCode = hashCode * 0x1D + input.GetHashCode();
+                    hashCode = hashCode * 29 + input.GetHashCode();
                 }
             }
 
@@ -79,13 +79,13 @@ namespace GLTFEngine.Primitives.Animation
             {
                 foreach (var output in OutputValues)
                 {
-                    hashCode = hashCode * 0x1D + output.GetHashCode();
+                    hashCode = hashCode * 29 + output.GetHashCode();
                 }
             }
 
-            hashCode = hashCode * 0x17 + Interpolation.GetHashCode();
+            hashCode = hashCode * 23 + Interpolation.GetHashCode();
 
-            return hashCode * 0x17 + OutputType.GetHashCode();
+            return hashCode * 23 + OutputType.GetHashCode();
         }
 
         public void DisassembleSampler(GltfDocument document)

@@ -69,7 +69,7 @@ namespace GLTFEngine.Primitives.CameraPrimitives
         /// <param name="jsonReader">The <see cref="JsonTextReader"/> of the object to deserialize.</param>
         public void Deserialize(JsonTextReader jsonReader)
         {
-            var i = jsonReader.Depth;
+            var depth = jsonReader.Depth;
 
             while (jsonReader.Read())
             {
@@ -92,7 +92,7 @@ namespace GLTFEngine.Primitives.CameraPrimitives
                         Name = jsonReader.ReadAsString();
                     }
                 }
-                else if (jsonReader.TokenType == JsonToken.EndObject && i == jsonReader.Depth)
+                else if (jsonReader.TokenType == JsonToken.EndObject && depth == jsonReader.Depth)
                 {
                     break;
                 }

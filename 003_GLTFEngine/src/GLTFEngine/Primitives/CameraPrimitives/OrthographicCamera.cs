@@ -38,8 +38,8 @@ namespace GLTFEngine.Primitives.CameraPrimitives
 
         public bool Equals(OrthographicCamera other)
         {
-            return other != null && Math.Abs(Zfar - other.Zfar) < 0.0001 && Math.Abs(Xmag - other.Xmag) < 0.0001
-                && Math.Abs(Znear - other.Znear) < 0.0001 && Math.Abs(Ymag - other.Ymag) < 0.0001;
+            return other != null && Math.Abs(Zfar - other.Zfar) < Constants.E && Math.Abs(Xmag - other.Xmag) < Constants.E
+                && Math.Abs(Znear - other.Znear) < Constants.E && Math.Abs(Ymag - other.Ymag) < Constants.E;
         }
 
         public override bool Equals(object obj)
@@ -106,7 +106,7 @@ namespace GLTFEngine.Primitives.CameraPrimitives
         /// <param name="jsonReader">The <see cref="JsonTextReader"/> of the object to deserialize.</param>
         public void Deserialize(JsonTextReader jsonReader)
         {
-            var i = jsonReader.Depth;
+            var depth = jsonReader.Depth;
 
             while (jsonReader.Read())
             {
@@ -129,7 +129,7 @@ namespace GLTFEngine.Primitives.CameraPrimitives
                         Znear = jsonReader.ReadAsDouble() ?? -1.0;
                     }
                 }
-                else if (jsonReader.TokenType == JsonToken.EndObject && i == jsonReader.Depth)
+                else if (jsonReader.TokenType == JsonToken.EndObject && depth == jsonReader.Depth)
                 {
                     break;
                 }

@@ -30,8 +30,8 @@ namespace GLTFEngine.Primitives.CameraPrimitives
 
         public bool Equals(PerspectiveCamera other)
         {
-            return other != null && Math.Abs(Zfar - other.Zfar) < 0.0001 && Math.Abs(AspectRatio - other.AspectRatio) < 0.0001
-                && Math.Abs(Znear - other.Znear) < 0.0001 && Math.Abs(Yfov - other.Yfov) < 0.0001;
+            return other != null && Math.Abs(Zfar - other.Zfar) < Constants.E && Math.Abs(AspectRatio - other.AspectRatio) < Constants.E
+                && Math.Abs(Znear - other.Znear) < Constants.E && Math.Abs(Yfov - other.Yfov) < Constants.E;
         }
 
         public override bool Equals(object obj)
@@ -105,7 +105,7 @@ namespace GLTFEngine.Primitives.CameraPrimitives
         /// <param name="jsonReader">The <see cref="JsonTextReader"/> of the object to deserialize.</param>
         public void Deserialize(JsonTextReader jsonReader)
         {
-            var i = jsonReader.Depth;
+            var depth = jsonReader.Depth;
 
             while (jsonReader.Read())
             {
@@ -128,7 +128,7 @@ namespace GLTFEngine.Primitives.CameraPrimitives
                         Znear = jsonReader.ReadAsDouble() ?? 0.0;
                     }
                 }
-                else if (jsonReader.TokenType == JsonToken.EndObject && i == jsonReader.Depth)
+                else if (jsonReader.TokenType == JsonToken.EndObject && depth == jsonReader.Depth)
                 {
                     break;
                 }

@@ -41,7 +41,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
 
         public bool Equals(Color other)
         {
-            return other != null && Math.Abs(R - other.R) < 1e-4 && Math.Abs(G - other.G) < 1e-4 && Math.Abs(B - other.B) < 1e-4 && Math.Abs(A - other.A) < 1e-4;
+            return other != null && Math.Abs(R - other.R) < Constants.E && Math.Abs(G - other.G) < Constants.E && Math.Abs(B - other.B) < Constants.E && Math.Abs(A - other.A) < Constants.E;
         }
 
         public override bool Equals(object obj)

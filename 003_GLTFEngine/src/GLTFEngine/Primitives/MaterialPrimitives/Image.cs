@@ -178,8 +178,8 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
 
         public bool IsJpeg()
         {
-            var png = Array.AsReadOnly(new byte[] { 255, 216 });
-            return ImageContent.Take(2).SequenceEqual(png);
+            var jpeg = Array.AsReadOnly(new byte[] { 255, 216 });
+            return ImageContent.Take(2).SequenceEqual(jpeg);
         }
 
         internal BufferView WriteToBuffer(BinaryWriter binaryWriter, int countOfBufferViews, long startOffset)
@@ -283,7 +283,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         internal string SaveAsExternal(string satelliteUri)
         {
 
-            string imagesDirectoryName = Path.GetFileNameWithoutExtension(satelliteUri);
+            string imageName = Path.GetFileNameWithoutExtension(satelliteUri);
             if (PathExtension.TryGetFullPath(this.Uri, out string sourcePath))
             {
                 string pathToCopy = satelliteUri + Path.GetExtension(Uri);
@@ -314,7 +314,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                     var imageBytes = LoadByteContentFromUri();
                     string path = satelliteUri + extensionFile;
                     File.WriteAllBytes(path, imageBytes);
-                    Uri = "Textures/" + imagesDirectoryName + extensionFile;
+                    Uri = "Textures/" + imageName + extensionFile;
                     return path;
                 }
             }
@@ -324,14 +324,14 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                 if (IsPng())
                 {
                     string path = satelliteUri + ".png";
-                    Uri = "Textures/" + imagesDirectoryName + ".png";
+                    Uri = "Textures/" + imageName + ".png";
                     File.WriteAllBytes(path, ImageContent);
                     return path;
                 }
                 else if (IsJpeg())
                 {
                     string path = satelliteUri + ".jpeg";
-                    Uri = "Textures/" + imagesDirectoryName + ".jpeg";
+                    Uri = "Textures/" + imageName + ".jpeg";
                     File.WriteAllBytes(path, ImageContent);
                     return path;
                 }

@@ -61,10 +61,10 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                    (OcclusionTexture?.Equals(other.OcclusionTexture) ?? other.OcclusionTexture == null) &&
                    (NormalTexture?.Equals(other.NormalTexture) ?? other.NormalTexture == null) &&
                    (EmissiveTexture?.Equals(other.EmissiveTexture) ?? other.EmissiveTexture == null) &&
-                    Math.Abs(RoughnessFactor - other.RoughnessFactor) < 0.0001 &&
-                    Math.Abs(MetallicFactor - other.MetallicFactor) < 0.0001 &&
+                    Math.Abs(RoughnessFactor - other.RoughnessFactor) < Constants.E &&
+                    Math.Abs(MetallicFactor - other.MetallicFactor) < Constants.E &&
                    (MetallicRoughnessTexture?.Equals(other.MetallicRoughnessTexture) ?? other.MetallicRoughnessTexture == null) &&
-                   Math.Abs(AlphaCutoff - other.AlphaCutoff) < 0.0001;
+                   Math.Abs(AlphaCutoff - other.AlphaCutoff) < Constants.E;
         }
 
         public override bool Equals(object obj)
@@ -99,7 +99,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                 return;
 
             writer.WriteStartObject();
-            if (Math.Abs(AlphaCutoff - 0.5) > 0.0001 && AlphaCutoff >= 0)
+            if (Math.Abs(AlphaCutoff - 0.5) > Constants.E && AlphaCutoff >= 0)
             {
                 writer.WritePropertyName("alphaCutoff");
                 writer.WriteValue(AlphaCutoff);

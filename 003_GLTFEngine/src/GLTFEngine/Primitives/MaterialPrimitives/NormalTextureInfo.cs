@@ -30,7 +30,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         {
             return other != null &&
                     base.Equals(other) &&
-                    Math.Abs(Scale - other.Scale) < 0.0001;
+                    Math.Abs(Scale - other.Scale) < Constants.E;
         }
 
         public override bool Equals(object obj)
@@ -87,7 +87,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                 writer.WriteValue(TextureCoordinate);
             }
 
-            if (Math.Abs(Scale - 1f) > 0.0001)
+            if (Math.Abs(Scale - 1f) > Constants.E)
             {
                 writer.WritePropertyName("scale");
                 writer.WriteValue(Scale);

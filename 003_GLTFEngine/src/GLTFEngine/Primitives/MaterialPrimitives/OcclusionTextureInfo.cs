@@ -25,7 +25,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         {
             return other != null &&
                     base.Equals(other) &&
-                    Math.Abs(Strength - other.Strength) < 0.0001;
+                    Math.Abs(Strength - other.Strength) < Constants.E;
         }
 
         public override bool Equals(object obj)

@@ -118,9 +118,9 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                     else if (jsonReader.Value?.ToString() == "minFilter")
                         MinFilter = (MinFilter)(jsonReader.ReadAsInt32() ?? 0);
                     else if (jsonReader.Value?.ToString() == "wrapS")
-                        WrapS = (WrapEnum)(jsonReader.ReadAsInt32() ?? 10497);
+                        WrapS = (WrapEnum)(jsonReader.ReadAsInt32() ?? (int)WrapEnum.REPEAT);
                     else if (jsonReader.Value?.ToString() == "wrapT")
-                        WrapT = (WrapEnum)(jsonReader.ReadAsInt32() ?? 10497);
+                        WrapT = (WrapEnum)(jsonReader.ReadAsInt32() ?? (int)WrapEnum.REPEAT);
                     else if (jsonReader.Value?.ToString() == "name")
                         Name = jsonReader.ReadAsString();
                 }

@@ -102,7 +102,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         /// <param name="jsonReader">The <see cref="JsonTextReader"/> of the object to deserialize.</param>
         public void Deserialize(JsonTextReader jsonReader)
         {
-            var i = jsonReader.Depth;
+            var depth = jsonReader.Depth;
 
             while (jsonReader.Read())
             {
@@ -125,7 +125,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                         Name = jsonReader.ReadAsString();
                     }
                 }
-                else if (jsonReader.TokenType == JsonToken.EndObject && i == jsonReader.Depth)
+                else if (jsonReader.TokenType == JsonToken.EndObject && depth == jsonReader.Depth)
                 {
                     break;
                 }
@@ -197,7 +197,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
 
             var bufferView = document.BufferViews[accessor.BufferViewId];
 
-            if (bufferView.BufferId < 0 || bufferView.BufferId >= document.Buffers.Count())
+            if (bufferView.BufferId < 0 || bufferView.BufferId >= document.Buffers.Count)
             {
                 throw new InvalidDataException("The buffer index of the inverseBindMatrices buffer view is out of range.");
             }
@@ -205,7 +205,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
             var content = document.Buffers[bufferView.BufferId].BufferContent;
 
             int readStride = accessor.ComponentType.GetCountOfByte();
-            long start = (long)accessor.Offset + (long)bufferView.ByteOffset;
+            long start = accessor.Offset + bufferView.ByteOffset;
             long count = accessor.Count;
 
             if (content == null || readStride <= 0 || start < 0 || count < 0 || start > content.Length || count > content.Length
@@ -286,7 +286,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                 clone.Name = string.Copy(Name);
             }
 
-            if (Matrices != null && Matrices.Any() == true)
+            if (Matrices != null && Matrices.Any())
             {
                 clone.Matrices = Matrices.Select(item => item.Clone() as float[]).ToList();
             }
@@ -303,7 +303,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         {
             var joints = new List<int>();
 
-            var i = jsonReader.Depth;
+            var depth = jsonReader.Depth;
 
             while (jsonReader.Read())
             {
@@ -314,7 +314,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                         joints.Add(Convert.ToInt32(jsonReader.Value.ToString()));
                     }
                 }
-                else if (jsonReader.TokenType == JsonToken.EndArray && i == jsonReader.Depth)
+                else if (jsonReader.TokenType == JsonToken.EndArray && depth == jsonReader.Depth)
                 {
                     break;
                 }

@@ -107,7 +107,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         /// <param name="jsonReader">The <see cref="JsonTextReader"/> of the object to deserialize.</param>
         public void Deserialize(JsonTextReader jsonReader)
         {
-            var i = jsonReader.Depth;
+            var depth = jsonReader.Depth;
 
             while (jsonReader.Read())
             {
@@ -126,7 +126,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                         Name = jsonReader.ReadAsString();
                     }
                 }
-                else if (jsonReader.TokenType == JsonToken.EndObject && i == jsonReader.Depth)
+                else if (jsonReader.TokenType == JsonToken.EndObject && depth == jsonReader.Depth)
                 {
                     break;
                 }

@@ -76,7 +76,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
         /// <param name="jsonReader">The <see cref="JsonTextReader"/> of the object to deserialize.</param>
         public virtual void Deserialize(JsonTextReader jsonReader)
         {
-            var i = jsonReader.Depth;
+            var depth = jsonReader.Depth;
 
             while (jsonReader.Read())
             {
@@ -91,7 +91,7 @@ namespace GLTFEngine.Primitives.MaterialPrimitives
                         TextureCoordinate = jsonReader.ReadAsInt32() ?? 0;
                     }
                 }
-                else if (jsonReader.TokenType == JsonToken.EndObject && i == jsonReader.Depth)
+                else if (jsonReader.TokenType == JsonToken.EndObject && depth == jsonReader.Depth)
                 {
                     break;
                 }

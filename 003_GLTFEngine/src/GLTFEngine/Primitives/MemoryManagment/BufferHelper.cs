@@ -62,21 +62,21 @@ namespace GLTFEngine.Primitives.MemoryManagment
             return new Accessor(bufferViewId, offset, componentType, vectors.Count, min, max, ContainerType.VEC4);
         }
 
-        internal static (int accessorOffset, int componentSize, int byteOffset, int bufferId, int stride) GetDataFromAccessor(GltfDocument doc, int accessorIndex)
+        internal static (int accessorOffset, int componentSize, int endOffset, int bufferId, int stride) GetDataFromAccessor(GltfDocument doc, int accessorIndex)
         {
             Accessor accessor = doc.Accessors[accessorIndex];
             int accessorOffset = (int)(accessor.Offset + doc.BufferViews[accessor.BufferViewId].ByteOffset);
             int componentSize = ComponentTypeExtension.GetCountOfByte(accessor.ComponentType);
-            int byteOffset = accessorOffset + (accessor.Count * componentSize * (int)accessor.ContainerType);
+            int endOffset = accessorOffset + (accessor.Count * componentSize * (int)accessor.ContainerType);
             int bufferId = doc.BufferViews[accessor.BufferViewId].BufferId;
             int stride = doc.BufferViews[accessor.BufferViewId].Stride == 0 ? componentSize * (int)accessor.ContainerType : doc.BufferViews[accessor.BufferViewId].Stride;
 
-            return (accessorOffset, componentSize, byteOffset, bufferId, stride);
+            return (accessorOffset, componentSize, endOffset, bufferId, stride);
         }
 
         internal static (float[] max, float[] min) GetMaxMinValue(List<float> values, ContainerType type)
         {
-            if((type == ContainerType.VEC4) || (type == ContainerType.VEC4))
+            if (type == ContainerType.VEC4)
             {
                 //values must be array of floats
                 float[] max = new float[] { values[0], values[1], values[2], values[3] };

@@ -57,7 +57,7 @@ namespace GLTFEngine.Primitives.MemoryManagment
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public override bool Equals(object obj) => (obj is Indices accessor) && Equals(accessor);
+        public override bool Equals(object obj) => (obj is Indices indices) && Equals(indices);
 
         /// <summary>
         /// Generic method for hash code.

@@ -47,7 +47,7 @@ namespace GLTFEngine.Primitives.MemoryManagment
         {
             unchecked
             {
-                int hash = (int)17 * 29;
+                int hash = 17 * 29;
                 hash = (Indices?.GetHashCode() + hash ?? 29) * 29;
                 return Values?.GetHashCode() + hash ?? 29;
             }

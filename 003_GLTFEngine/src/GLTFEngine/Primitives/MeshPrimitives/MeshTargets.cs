@@ -81,9 +81,9 @@ namespace GLTFEngine.Primitives.MeshPrimitives
         {
             if(Normal > -1)
             {
-                var (bufferViewIndex, componentSize, endOffset, bufferIndex, stride) = BufferHelper.GetDataFromAccessor(document, Normal);
+                var (startOffset, componentSize, endOffset, bufferIndex, stride) = BufferHelper.GetDataFromAccessor(document, Normal);
                 EnsurePositiveStride(stride);
-                for (int i = bufferViewIndex; i < endOffset; i += stride)
+                for (int i = startOffset; i < endOffset; i += stride)
                 {
                     NormalPoints.Add(new Vector3(BitConverter.ToSingle(document.Buffers[bufferIndex].BufferContent, i),
                                                BitConverter.ToSingle(document.Buffers[bufferIndex].BufferContent, i + componentSize),
@@ -93,9 +93,9 @@ namespace GLTFEngine.Primitives.MeshPrimitives
 
             if(Position > -1)
             {
-                var (bufferViewIndex, componentSize, endOffset, bufferIndex, stride) = BufferHelper.GetDataFromAccessor(document, Position);
+                var (startOffset, componentSize, endOffset, bufferIndex, stride) = BufferHelper.GetDataFromAccessor(document, Position);
                 EnsurePositiveStride(stride);
-                for (int i = bufferViewIndex; i < endOffset; i += stride)
+                for (int i = startOffset; i < endOffset; i += stride)
                 {
                     PositionPoints.Add(new Vector3(BitConverter.ToSingle(document.Buffers[bufferIndex].BufferContent, i),
                                                BitConverter.ToSingle(document.Buffers[bufferIndex].BufferContent, i + componentSize),
@@ -105,9 +105,9 @@ namespace GLTFEngine.Primitives.MeshPrimitives
 
             if (Tangent > -1)
             {
-                var (bufferViewIndex, componentSize, endOffset, bufferIndex, stride) = BufferHelper.GetDataFromAccessor(document, Tangent);
+                var (startOffset, componentSize, endOffset, bufferIndex, stride) = BufferHelper.GetDataFromAccessor(document, Tangent);
                 EnsurePositiveStride(stride);
-                for (int i = bufferViewIndex; i < endOffset; i += stride)
+                for (int i = startOffset; i < endOffset; i += stride)
                 {
                     TangentPoints.Add(new Vector3(BitConverter.ToSingle(document.Buffers[bufferIndex].BufferContent, i),
                                                BitConverter.ToSingle(document.Buffers[bufferIndex].BufferContent, i + componentSize),

@@ -152,14 +152,14 @@ namespace GLTFEngine.Primitives.MeshPrimitives
         {
             if (IndicesAccessorIndex > -1)
             {
-                (int bufferViewIndex, int componentSize, int endOffset, int bufferIndex, int stride) = BufferHelper.GetDataFromAccessor(document, IndicesAccessorIndex);
+                (int startOffset, int componentSize, int endOffset, int bufferIndex, int stride) = BufferHelper.GetDataFromAccessor(document, IndicesAccessorIndex);
                 if (stride <= 0)
                 {
                     throw new InvalidDataException("Accessor byte stride must be positive.");
                 }
                 if (componentSize == 4)
                 {
-                    for (int i = bufferViewIndex; i < endOffset; i += (stride * 3))
+                    for (int i = startOffset; i < endOffset; i += (stride * 3))
                     {
                         Triangles.Add(new Triangle(BitConverter.ToUInt32(document.Buffers[bufferIndex].BufferContent, i),
                                                    BitConverter.ToUInt32(document.Buffers[bufferIndex].BufferContent, i + componentSize),
@@ -168,7 +168,7 @@ namespace GLTFEngine.Primitives.MeshPrimitives
                 }
                 else if (componentSize == 2)
                 {
-                    for (int i = bufferViewIndex; i < endOffset; i += (stride * 3))
+                    for (int i = startOffset; i < endOffset; i += (stride * 3))
                     {
                         Triangles.Add(new Triangle(BitConverter.ToUInt16(document.Buffers[bufferIndex].BufferContent, i),
                                                    BitConverter.ToUInt16(document.Buffers[bufferIndex].BufferContent, i + componentSize),
@@ -177,7 +177,7 @@ namespace GLTFEngine.Primitives.MeshPrimitives
                 }
                 else if (componentSize == 1)
                 {
-                    for (int i = bufferViewIndex; i < endOffset; i += (stride * 3))
+                    for (int i = startOffset; i < endOffset; i += (stride * 3))
                     {
                         Triangles.Add(new Triangle(document.Buffers[bufferIndex].BufferContent[i],
                                                    document.Buffers[bufferIndex].BufferContent[i + 1],
