@@ -31,7 +31,7 @@ namespace LanreVex.Revit.App
 
         #region Constructors
 
-        public GetSurfaceModel(ExternalCommandData revit, Surface surface, bool shouldBuildingsBeFlat, ProgressBarModelBase ProgressBarModelBase = null) : base(ProgressBarModelBase)
+        public GetSurfaceModel(ExternalCommandData revit, Surface surface, bool shouldBuildingsBeFlat, ProgressBarModelBase progressBar = null) : base(progressBar)
         {
             Revit = revit;
             _originDisplayUnitType = CurrentRevitDocument.GetUnits().GetFormatOptions(UnitType.UT_Length).DisplayUnits;
@@ -188,7 +188,7 @@ namespace LanreVex.Revit.App
         internal void CreateBuildings()
         {
             // Generate base name for the old project file
-            string destFileExample = null;
+            string familyFilePath = null;
 
             // Set the options for the SaveAs command
             SaveAsOptions opts = new SaveAsOptions { OverwriteExistingFile = true };
@@ -248,7 +248,7 @@ namespace LanreVex.Revit.App
                         totalBuildingHeightWasModified = true;
                     }
 
-                    minZValue = GetAverageValueofZAxis(Surface.Buildings[i].Vertices).Min();
+                    minZValue = GetValuesOfZAxis(Surface.Buildings[i].Vertices).Min();
 
                     minZValues.Add(minZValue);
 
@@ -314,7 +314,7 @@ namespace LanreVex.Revit.App
                         Directory.CreateDirectory(pathTempDirectory);
                     }
 
-                    destFileExample = SaveFamilyDocument(pathTempDirectory, buildingsDocument, opts);
+                    familyFilePath = SaveFamilyDocument(pathTempDirectory, buildingsDocument, opts);
 
                     buildingsDocument.Close(false);
 
@@ -322,7 +322,7 @@ namespace LanreVex.Revit.App
                     using (Transaction transaction = new Transaction(CurrentRevitDocument, "Insert buildings"))
                     {
                         transaction.Start();
-                        CurrentRevitDocument.LoadFamily(destFileExample, out Family family);
+                        CurrentRevitDocument.LoadFamily(familyFilePath, out Family family);
 
                         // If the family is already added to the document, family will be null
                         if (family == null)
@@ -347,8 +347,7 @@ namespace LanreVex.Revit.App
                             }
 
                             // Each building's profile already lies at its own height in the family: the instance is placed at the origin.
-                            var minPoint = XYZ.Zero;
-                            familyInstance = CurrentRevitDocument.Create.NewFamilyInstance(minPoint, symbol, StructuralType.NonStructural);
+                            familyInstance = CurrentRevitDocument.Create.NewFamilyInstance(XYZ.Zero, symbol, StructuralType.NonStructural);
                         }
 
                         SetProjectParametersLonAndLat(familyInstance, 2);
@@ -357,7 +356,7 @@ namespace LanreVex.Revit.App
                         transaction.Commit();
                     }
 
-                    File.Delete(destFileExample);
+                    File.Delete(familyFilePath);
                 }
                 else
                 {
@@ -444,22 +443,22 @@ namespace LanreVex.Revit.App
 
         private string SaveFamilyDocument(string pathTempDirectory, Document familyDocument, SaveAsOptions saveAsOptions)
         {
-            string destFileExample = string.Format(CultureInfo.InvariantCulture, @"{0}\{1}", pathTempDirectory, @"LanreVex_Buildings.rfa");
+            string familyFilePath = string.Format(CultureInfo.InvariantCulture, @"{0}\{1}", pathTempDirectory, @"LanreVex_Buildings.rfa");
 
             int indexCopyFile = 1;
 
-            while (File.Exists(destFileExample))
+            while (File.Exists(familyFilePath))
             {
-                destFileExample = string.Format(CultureInfo.InvariantCulture, @"{0}\{1}_{2}", pathTempDirectory, indexCopyFile, @"LanreVex_Buildings.rfa");
+                familyFilePath = string.Format(CultureInfo.InvariantCulture, @"{0}\{1}_{2}", pathTempDirectory, indexCopyFile, @"LanreVex_Buildings.rfa");
                 indexCopyFile++;
             }
 
-            familyDocument.SaveAs(destFileExample, saveAsOptions);
+            familyDocument.SaveAs(familyFilePath, saveAsOptions);
 
-            return destFileExample;
+            return familyFilePath;
         }
 
-        private List<double> GetAverageValueofZAxis(SurfacePoint[] vertices)
+        private List<double> GetValuesOfZAxis(SurfacePoint[] vertices)
         {
             List<double> listZValue = new List<double>();
 
