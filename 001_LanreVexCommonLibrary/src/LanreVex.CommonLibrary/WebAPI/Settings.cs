@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 namespace LanreVex.CommonLibrary.WebAPI
 {
     /// <summary>
-    /// Сlass for managing application configuration.
+    /// Class for managing application configuration.
     /// </summary>
     public class Settings
     {

@@ -9,31 +9,31 @@ namespace LanreVex.CommonLibrary.WebAPI.Surface
 	{
         /// <summary>
         /// The id of the building
-        /// </summary
+        /// </summary>
         [JsonProperty("Id")]
         public int Id { get; set; }
 
         /// <summary>
         /// Number of floors in the building
-        /// </summary
+        /// </summary>
         [JsonProperty("NumberOfFloors")]
         public int NumberOfFloors { get; set; }
 
         /// <summary>
         /// The name of the building
-        /// </summary
+        /// </summary>
         [JsonProperty("Name")]
         public string Name { get; set; }
 
         /// <summary>
         /// Height of the building
-        /// </summary
+        /// </summary>
         [JsonProperty("TotalBuildingHeight")]
         public double TotalBuildingHeight { get; set; }
 
         /// <summary>
         /// Coordinates of points building
-        /// </summary
+        /// </summary>
         [JsonProperty("Vertices")]
         public SurfacePoint[] Vertices { get; set; }
     }

@@ -142,12 +142,12 @@ namespace LanreVex.CommonLibrary.WebAPI.Surface
             CloneSurface(surface);
             if (_surface.Polylines?.Length > 0)
             {
-                var p = new List<SurfacePoint[]>();
+                var normalizedPolylines = new List<SurfacePoint[]>();
                 foreach (var polyline in _surface.Polylines)
                 {
-                    p.Add(GetNormalizedPolyline(polyline));
+                    normalizedPolylines.Add(GetNormalizedPolyline(polyline));
                 }
-                _surface.Polylines = p.ToArray();
+                _surface.Polylines = normalizedPolylines.ToArray();
             }
 
             if (_surface.BuildingInfo)
@@ -304,7 +304,7 @@ namespace LanreVex.CommonLibrary.WebAPI.Surface
         {
             double result = (q.Y - p.Y) * (r.X - q.X) - (q.X - p.X) * (r.Y - q.Y);
 
-            if (Math.Abs(result - 0) < 1e-11)
+            if (Math.Abs(result) < 1e-11)
                 return 0;
             return (result > 0) ? 1 : 2;
         }

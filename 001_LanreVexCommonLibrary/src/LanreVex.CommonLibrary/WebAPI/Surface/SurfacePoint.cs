@@ -39,8 +39,7 @@ namespace LanreVex.CommonLibrary.WebAPI.Surface
 
         public override int GetHashCode()
         {
-            int hash = X.GetHashCode() * Y.GetHashCode() * Z.GetHashCode();
-            return hash.GetHashCode();
+            return X.GetHashCode() * Y.GetHashCode() * Z.GetHashCode();
         }
     }
 }
